@@ -554,7 +554,7 @@ namespace Galbetro.Tool.Bluetooth
 
             if (Enum.TryParse(string.Format("_{0}", _baudrateDropdown.captionText.text), out Baudrate baudrate))
             {
-                if (baudrate != Baudrate.None)
+                if (baudrate != Baudrate.NONE)
                     module.baudrate = baudrate;
             }
 

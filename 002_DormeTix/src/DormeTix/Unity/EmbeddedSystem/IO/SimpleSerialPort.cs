@@ -145,7 +145,7 @@ namespace DormeTix.Unity.EmbeddedSystem.IO
             }
         }
 
-        protected TResponse Read<TResponse>(int length = 1) where TResponse : Response, new()
+        protected TResponse Read<TResponse>(int length = 0) where TResponse : Response, new()
         {
             byte[] bytes = this.ReadNext(length);
             if (bytes != null)

@@ -1,3 +1,4 @@
+using DormeTix.CSharp.System;
 using System.Collections;
 using UnityEngine;
 using UnityEngine.Events;

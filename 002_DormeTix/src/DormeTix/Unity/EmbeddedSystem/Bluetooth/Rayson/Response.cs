@@ -1,6 +1,7 @@
 using System.Linq;
 
 using DormeTix.CSharp.System;
+using DormeTix.Unity.EmbeddedSystem.IO;
 
 namespace DormeTix.Unity.EmbeddedSystem.Bluetooth.Rayson
 {

@@ -1,4 +1,5 @@
 using DormeTix.CSharp.System;
+using DormeTix.Unity.EmbeddedSystem.IO;
 using Response_Base = DormeTix.Unity.EmbeddedSystem.Bluetooth.Response;
 
 namespace DormeTix.Unity.EmbeddedSystem.Bluetooth.Shenzhen
@@ -493,7 +494,7 @@ namespace DormeTix.Unity.EmbeddedSystem.Bluetooth.Shenzhen
                 }
 
                 string response = GetString(bytes);
-                string commonResponse = RemoveFirstATCommand($"{"AT+AUTOCONN"}{"="}");
+                string commonResponse = RemoveFirstATCommand($"{"AT+AUTOINQ"}{"="}");
 
                 if (string.IsNullOrEmpty(response = RemoveUpToPhrase(response, commonResponse)))
                 {

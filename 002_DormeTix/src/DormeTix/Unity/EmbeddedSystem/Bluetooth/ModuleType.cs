@@ -1,0 +1,10 @@
+namespace DormeTix.Unity.EmbeddedSystem.Bluetooth
+{
+    public enum ModuleType
+    {
+        RAYSON,
+        SHENZHEN,
+        MICROCHIP,
+        ACKME
+    }
+}
