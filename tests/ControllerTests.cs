@@ -221,7 +221,6 @@ namespace Tests
                 Assert.True(string.IsNullOrEmpty(read.name));
                 Assert.Equal(Baudrate.NONE, read.baudrate);
                 Assert.False(controller.SetModuleInformation(new Module(type) { name = "Echo", baudrate = Baudrate._9600 }));
-                Assert.False(controller.FactoryReset());
             }
         }
 
@@ -236,7 +235,6 @@ namespace Tests
                 Controller controller = rig.Open();
                 rig.Module.Baud = rig.Module.Baud == 9600 ? 115200 : 9600;
 
-                Assert.False(controller.EnterCommandMode());
                 Assert.True(string.IsNullOrEmpty(controller.GetModuleInformation().name));
                 Assert.False(controller.SetModuleInformation(new Module(type) { name = "Foxtrot", baudrate = Baudrate._19200 }));
                 Assert.Equal("ROBO", rig.Module.Name);

@@ -21,6 +21,6 @@ public class PrefabLoaderDemo : MonoBehaviour
 
     private void OnUnload()
     {
-
+        PrefabLoader.UnloadGruopAsync(_pathInputField.text);
     }
 }

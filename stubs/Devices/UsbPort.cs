@@ -59,12 +59,25 @@ namespace StandIn.Devices
                     while (File.Exists(DevDir + "ttyUSB" + n) || Directory.Exists(SysDir + "ttyUSB" + n))
                         n++;
                     port = new UsbPort(n, master, slave, module);
-                    Directory.CreateDirectory(port._sysEntry + "/device/tty");
+                    try
+                    {
+                        Directory.CreateDirectory(port._sysEntry + "/device/tty");
+                    }
+                    catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
+                    {
+                        port = null;
+                        throw new IOException("cannot make " + SysDir + "ttyUSB" + n + ": run under stubs/usb-ports", e);
+                    }
                     File.CreateSymbolicLink(port.DevicePath, pts);
                 }
-                if (new FileInfo(port._comLink).LinkTarget != null)
-                    File.Delete(port._comLink); // left by a run that did not end well
-                File.CreateSymbolicLink(port._comLink, port.DevicePath);
+                // Several runs in one directory share COM<n+3> -> /dev/ttyUSB<n>, each seeing its own /dev.
+                string target = new FileInfo(port._comLink).LinkTarget;
+                if (target != port.DevicePath)
+                {
+                    if (target != null)
+                        File.Delete(port._comLink); // left by a run that did not end well
+                    File.CreateSymbolicLink(port._comLink, port.DevicePath);
+                }
             }
             catch
             {

@@ -146,6 +146,12 @@ namespace TMPro
                 m_Placeholder.gameObject.SetActive(!shown);
         }
 
+        protected override void Start()
+        {
+            base.Start();
+            RefreshShownValue();
+        }
+
         public virtual void OnPointerClick(PointerEventData eventData)
         {
             Show();

@@ -162,10 +162,31 @@ namespace Galbetro.Tool.Bluetooth
 
         private async void OnUnpairClick(bool isOn)
         {
+            if (!isOn)
+            {
+                return;
+            }
+
+            var settings = isDual ? new[] { _leftSetting, _rightSetting } : new[] { _leftSetting };
+            var results = new bool[settings.Length];
+            foreach (var setting in settings)
+            {
+                setting.status = ModuleSetting.Status.Unpair;
+            }
+
             await Task.Run(() =>
             {
-
+                for (int i = 0; i < settings.Length; i++)
+                {
+                    results[i] = settings[i].Unpair(settings[i].GetTargetController(settings[i].portName));
+                }
             });
+
+            for (int i = 0; i < settings.Length; i++)
+            {
+                settings[i].status = results[i] ? ModuleSetting.Status.UnpairCompleted : ModuleSetting.Status.UnpairFailed;
+            }
+            _unpairToggle.SetIsOnWithoutNotify(false);
         }
 
         private void OnResetClick()

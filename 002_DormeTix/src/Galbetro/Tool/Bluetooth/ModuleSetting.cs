@@ -678,6 +678,18 @@ namespace Galbetro.Tool.Bluetooth
             return result;
         }
 
+        public bool Unpair(Controller controller)
+        {
+            if (controller == null)
+                return false;
+
+            controller.Open();
+            bool result = controller.Unpair();
+            controller.Close();
+
+            return result;
+        }
+
         private void SetStatusGUI(Status status)
         {
             switch (status)
@@ -732,6 +744,18 @@ namespace Galbetro.Tool.Bluetooth
 
                 case Status.FactoryReset:
                     _messageText.text = "블루투스를 초기화 중입니다.";
+                    break;
+
+                case Status.Unpair:
+                    _messageText.text = "블루투스 페어링을 해제 중입니다.";
+                    break;
+
+                case Status.UnpairCompleted:
+                    _messageText.text = "블루투스 페어링이 해제되었습니다.";
+                    break;
+
+                case Status.UnpairFailed:
+                    _messageText.text = "블루투스 페어링 해제를 실패하였습니다.\r\n다시 시도해 주세요.";
                     break;
 
                 case Status.FactoryResetFailed:

@@ -6,7 +6,7 @@ using UnityEngine.UI;
 
 namespace Galbetro.Tool.UI
 {
-    public class DropdownItem : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler
+    public class DropdownItem : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler, IPointerClickHandler
     {
         public UnityEvent<DropdownItem> onClick { get; } = new();
 
@@ -31,6 +31,11 @@ namespace Galbetro.Tool.UI
             {
                 _colorAnimation.Play(_exitColor, 0);
             }
+        }
+
+        public void OnPointerClick(PointerEventData eventData)
+        {
+            onClick.Invoke(this);
         }
     }
 }

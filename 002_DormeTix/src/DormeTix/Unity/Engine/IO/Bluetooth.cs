@@ -88,6 +88,7 @@ namespace DormeTix.Unity.Engine.IO
         public static UnityEvent<BluetoothDevice, string> onError { get; }
             = new UnityEvent<BluetoothDevice, string>();
         private static Bluetooth _instance;
+        private static AndroidJavaObject _plugin;
 
         [SerializeField] private UuidBundle[] _filterUuids;
 
@@ -99,6 +100,7 @@ namespace DormeTix.Unity.Engine.IO
                 return;
             }
             _instance = this;
+            _plugin = new AndroidJavaObject("com.dormetix.unity.bluetooth.BluetoothPlugin", gameObject.name);
             DontDestroyOnLoad(this);
         }
 
@@ -135,7 +137,7 @@ namespace DormeTix.Unity.Engine.IO
             if (!_instance)
                 return false;
 
-            return false;
+            return _plugin.Call<bool>("enable");
         }
 
         /// <summary>
@@ -146,7 +148,7 @@ namespace DormeTix.Unity.Engine.IO
             if (!_instance)
                 return false;
 
-            return false;
+            return _plugin.Call<bool>("disable");
         }
 
         /// <summary>
@@ -157,7 +159,7 @@ namespace DormeTix.Unity.Engine.IO
             if (!_instance)
                 return false;
 
-            return false;
+            return _plugin.Call<bool>("isEnabled");
         }
 
         /// <summary>
@@ -193,6 +195,8 @@ namespace DormeTix.Unity.Engine.IO
         {
             if (!_instance)
                 return;
+
+            _plugin.Call("addFilterUuid", JsonUtility.ToJson(bundle));
         }
 
         /// <summary>
@@ -203,6 +207,8 @@ namespace DormeTix.Unity.Engine.IO
         {
             if (!_instance)
                 return;
+
+            _plugin.Call("setDeviceType", (int)type);
         }
 
         /// <summary>
@@ -213,7 +219,7 @@ namespace DormeTix.Unity.Engine.IO
             if (!_instance)
                 return Type.Unknown;
 
-            return Type.Unknown;
+            return (Type)_plugin.Call<int>("getDeviceType");
         }
 
         /// <summary>
@@ -225,7 +231,7 @@ namespace DormeTix.Unity.Engine.IO
                 return false;
 
             _discoveredDevices.Clear();
-            return false;
+            return _plugin.Call<bool>("startScan");
         }
 
         /// <summary>
@@ -236,7 +242,7 @@ namespace DormeTix.Unity.Engine.IO
             if (!_instance)
                 return false;
 
-            return false;
+            return _plugin.Call<bool>("stopScan");
         }
 
         /// <summary>
@@ -247,7 +253,7 @@ namespace DormeTix.Unity.Engine.IO
             if (!_instance)
                 return false;
 
-            return false;
+            return _plugin.Call<bool>("isScanning");
         }
 
         private static BluetoothDevice GetDevice(string address)
@@ -272,7 +278,7 @@ namespace DormeTix.Unity.Engine.IO
             if (!_instance || string.IsNullOrEmpty(address))
                 return false;
 
-            bool isSucceed = false;
+            bool isSucceed = _plugin.Call<bool>("connect", address);
             onConnect?.Invoke(GetDevice(address), isSucceed);
 
             return isSucceed;
@@ -292,7 +298,7 @@ namespace DormeTix.Unity.Engine.IO
             if (!_instance)
                 return false;
 
-            return false;
+            return _plugin.Call<bool>("isConnected", address);
         }
 
         /// <summary>
@@ -309,7 +315,7 @@ namespace DormeTix.Unity.Engine.IO
             if (!_instance || string.IsNullOrEmpty(address))
                 return false;
 
-            bool isSucceed = false;
+            bool isSucceed = _plugin.Call<bool>("disconnect", address);
             onDisconnect?.Invoke(GetDevice(address), isSucceed);
 
             return isSucceed;
@@ -323,6 +329,7 @@ namespace DormeTix.Unity.Engine.IO
             if (!_instance)
                 return;
 
+            _plugin.Call("disconnectAll");
         }
 
         /// <summary>
@@ -339,7 +346,7 @@ namespace DormeTix.Unity.Engine.IO
             if (!_instance)
                 return false;
 
-            return false;
+            return _plugin.Call<bool>("write", address, data);
         }
 
         public static bool Write(BluetoothDevice device, string uuid, byte[] data)
@@ -353,7 +360,7 @@ namespace DormeTix.Unity.Engine.IO
             if (!_instance)
                 return false;
 
-            return false;
+            return _plugin.Call<bool>("write", address, uuid, data);
         }
 
         public static bool Write(BluetoothDevice device, string uuid, int value, int format, int offset)
@@ -367,7 +374,7 @@ namespace DormeTix.Unity.Engine.IO
             if (!_instance)
                 return false;
 
-            return false;
+            return _plugin.Call<bool>("write", address, uuid, value, format, offset);
         }
 
         /// <summary>
@@ -384,7 +391,7 @@ namespace DormeTix.Unity.Engine.IO
             if (!_instance)
                 return false;
 
-            return false;
+            return _plugin.Call<bool>("readInformation", address, uuid);
         }
 
         /// <summary>
@@ -401,7 +408,7 @@ namespace DormeTix.Unity.Engine.IO
             if (_instance)
                 if (!string.IsNullOrEmpty(address))
                 {
-
+                    return _plugin.Call<bool>("setNotification", address);
                 }
 
             return false;
@@ -412,7 +419,7 @@ namespace DormeTix.Unity.Engine.IO
             if (_instance && !string.IsNullOrEmpty(address))
                 if (!string.IsNullOrEmpty(uuid))
                 {
-
+                    return _plugin.Call<bool>("setNotification", address, uuid);
                 }
 
             return false;

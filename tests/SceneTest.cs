@@ -1,0 +1,23 @@
+using System;
+using Example;
+using StandIn;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Tests
+{
+    /// <summary>Each test starts and ends with an empty scene and no USB ports.</summary>
+    public abstract class SceneTest : IDisposable
+    {
+        protected SceneTest()
+        {
+            Player.Reset();
+        }
+
+        public void Dispose()
+        {
+            Player.Reset();
+            ToolScene.Unplug();
+        }
+    }
+}
