@@ -66,11 +66,11 @@ namespace Example
                 .Set("_pathInputField", Scene.Add<InputField>("Prefab.Group", prefabs))
                 .Set("_loadButton", Scene.Button("Prefab.Load", prefabs, "Load"))
                 .Set("_unloadButton", Scene.Button("Prefab.Unload", prefabs, "Unload"));
-            TMP_Text progress = Scene.Text("Prefab.Progress", prefabs);
+            TMP_Text loading = Scene.Text("Prefab.Loading", prefabs), unloading = Scene.Text("Prefab.Unloading", prefabs);
             PrefabLoader.onLoadProgress.RemoveAllListeners();
             PrefabLoader.onUnloadProgress.RemoveAllListeners();
-            PrefabLoader.onLoadProgress.AddListener(p => Progress(progress, "load:", p));
-            PrefabLoader.onUnloadProgress.AddListener(p => Progress(progress, "unload:", p));
+            PrefabLoader.onLoadProgress.AddListener(p => Progress(loading, "load:", p));
+            PrefabLoader.onUnloadProgress.AddListener(p => Progress(unloading, "unload:", p));
             Job("Prefab.Import", prefabs, () =>
             {
                 TMP_Text text = PrefabLoader.ImportAndGetComponent<TMP_Text>(PANEL, prefabs.transform);
@@ -151,9 +151,10 @@ namespace Example
             return result;
         }
 
+        /// <summary>Lists the progress values of one run (a new run starts after 1).</summary>
         private static void Progress(TMP_Text text, string kind, float progress)
         {
-            string shown = text.text.StartsWith(kind) && !text.text.EndsWith(" 1") ? text.text : kind;
+            string shown = text.text.Length > 0 && !text.text.EndsWith(" 1") ? text.text : kind;
             text.text = shown + FormattableString.Invariant($" {progress:0.##}");
         }
 

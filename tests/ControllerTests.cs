@@ -241,5 +241,21 @@ namespace Tests
                 Assert.NotEqual(19200, rig.Module.Baud);
             }
         }
+
+        [Theory]
+        [InlineData(ModuleType.RAYSON, 57600)]
+        [InlineData(ModuleType.SHENZHEN, 9600)]
+        [InlineData(ModuleType.MICROCHIP, 19200)]
+        public void GetTargetController_FindsTheTypeAndTheRate(ModuleType type, int baud)
+        {
+            using (Rig rig = new Rig(type))
+            {
+                rig.Module.Baud = baud;
+
+                Controller found = new UnityEngine.GameObject().AddComponent<Galbetro.Tool.Bluetooth.ModuleSetting>().GetTargetController(rig.Port.DevicePath);
+
+                Assert.Equal((type, (Baudrate)baud, false), (found.type, found.baudrate, found.IsOpen()));
+            }
+        }
     }
 }
