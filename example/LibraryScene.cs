@@ -16,14 +16,12 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using Display = DormeTix.Unity.Engine.Display;
 
 namespace Example
 {
     /// <summary>
-    /// The library's example: one canvas with a short example of each library part. A part with no UI of its own
-    /// gets a button NAME that calls it and a text NAME.Result that shows what it gave. A Shenzhen module is plugged
-    /// into a USB port first, and a few prefabs are registered for the PrefabLoader.
+    /// The library's example: a short example of each part on one canvas; a part with no UI of its own gets a button
+    /// NAME calling it and a text NAME.Result. A Shenzhen module is plugged in first and a few prefabs registered.
     /// </summary>
     public static class LibraryScene
     {
@@ -35,31 +33,24 @@ namespace Example
             ToolScene.ports.Add(usb);
             Player.describe = Scene.Describe;
             foreach (string path in new[] { ESSENTIAL, PANEL, ITEM })
-                Player.AddResource(path, Scene.Text(path.Substring(path.LastIndexOf('/') + 1), null, "prefab " + path).gameObject);
+                Player.AddResource(path, Scene.Text(Path.GetFileName(path), null, "prefab " + path).gameObject);
 
             GameObject canvas = new GameObject("Canvas");
             canvas.SetActive(false);
 
-            // L1: scan, connect by COM name, write AT, receive the reply, disconnect.
+            // L1: scan, connect by COM name, write AT, receive, disconnect.
             GameObject serial = Scene.Object("UsbSerial", canvas, typeof(UsbSerial));
-            string com = usb.ComName, received = "";
+            string com = usb.ComName;
             TMP_Text scan = Job("Usb.Scan", serial, () => UsbSerial.StartScan() ? null : "no UsbSerial");
             UsbSerial.onScanStarted.AddListener(() => scan.text = "scanning:");
             UsbSerial.onDiscover.AddListener(port => scan.text += " " + port);
             Job("Usb.Connect", serial, () => UsbSerial.Connect(com) ? "connected " + com : "not connected");
             Job("Usb.Write", serial, () => UsbSerial.Write(com, Encoding.ASCII.GetBytes("AT\r\n")) ? "wrote AT" : "not written");
-            TMP_Text reply = Job("Usb.Receive", serial, () =>
-            {
-                if (!UsbSerial.IsConnected(com))
-                    return "not connected";
-                received = "";
-                UsbSerial.StartReceiver(UsbSerial.GetPort(com));
-                return "receiving";
-            });
-            UsbSerial.onRead.AddListener((port, bytes) => reply.text = "read " + (received += Encoding.ASCII.GetString(bytes)).Trim());
+            TMP_Text reply = Job("Usb.Receive", serial, () => { UsbSerial.StartReceiver(UsbSerial.GetPort(com)); return "receiving"; });
+            UsbSerial.onRead.AddListener((port, bytes) => reply.text = (reply.text.StartsWith("read ") ? reply.text : "read ") + Encoding.ASCII.GetString(bytes).Trim());
             Job("Usb.Disconnect", serial, () => UsbSerial.Disconnect(com) ? "disconnected" : "not connected");
 
-            // L3: essential preload, the group typed in the demo's field loaded and unloaded with progress, Import.
+            // L3: essential preload; the demo loads and unloads the typed group (progress shown); Import.
             GameObject prefabs = Scene.Object("Prefabs", canvas);
             Loader(prefabs, GROUP, new[] { PANEL, ITEM }, ESSENTIAL);
             Scene.Add<PrefabLoaderDemo>("PrefabLoaderDemo", prefabs)
@@ -67,21 +58,15 @@ namespace Example
                 .Set("_loadButton", Scene.Button("Prefab.Load", prefabs, "Load"))
                 .Set("_unloadButton", Scene.Button("Prefab.Unload", prefabs, "Unload"));
             TMP_Text loading = Scene.Text("Prefab.Loading", prefabs), unloading = Scene.Text("Prefab.Unloading", prefabs);
-            PrefabLoader.onLoadProgress.RemoveAllListeners();
-            PrefabLoader.onUnloadProgress.RemoveAllListeners();
             PrefabLoader.onLoadProgress.AddListener(p => Progress(loading, "load:", p));
             PrefabLoader.onUnloadProgress.AddListener(p => Progress(unloading, "unload:", p));
-            Job("Prefab.Import", prefabs, () =>
-            {
-                TMP_Text text = PrefabLoader.ImportAndGetComponent<TMP_Text>(PANEL, prefabs.transform);
-                return text ? text.name + ": " + text.text : "nothing imported";
-            });
+            Job("Prefab.Import", prefabs, () => PrefabLoader.ImportAndGetComponent<TMP_Text>(PANEL, prefabs.transform)?.name);
 
             // L4
             Dialog<DialogDemo>(canvas, "Dialog", "_button1", "_button2", "_base");
             Dialog<PopupDemo>(canvas, "Popup", "_showButton", "_dismissButton", "_dialog");
 
-            // L5: of the guides, the first for this platform applies.
+            // L5: the first guide for this platform applies.
             GameObject display = Scene.Object("Display", canvas);
             display.AddComponent<Display>().Set("m_Guide", Guides(
                 (RuntimePlatform.WindowsPlayer, 1920, 1080, true), (RuntimePlatform.LinuxPlayer, 1280, 720, false), (RuntimePlatform.LinuxPlayer, 800, 600, true)));
@@ -91,11 +76,11 @@ namespace Example
             // L6
             Job("JLog", canvas, () => Logged(() => JLog.Debug(canvas, false, "hello ", null, "library")).TrimEnd());
 
-            // L7: an alpha fade, event colours, a button effect, a dropdown item.
+            // L7
             GameObject fade = Scene.Object("Fade", canvas, typeof(CanvasGroup));
             AlphaAnimation alpha = fade.AddComponent<AlphaAnimation>();
             Job("Fade.Play", fade, () => { alpha.Play(alpha.currentAlpha < 1 ? 1 : 0.2f, 0.2f); return "to " + alpha.targetAlpha; });
-            Scene.Add<Image>("Swatch", canvas).gameObject.AddComponent<ColorAnimation>().Set("_eventInfos", new[]
+            Scene.Object("Swatch", canvas, typeof(Image)).AddComponent<ColorAnimation>().Set("_eventInfos", new[]
                 { Info(EventTriggerType.PointerEnter, UIDefine.COLOR_WARNING), Info(EventTriggerType.PointerExit, UIDefine.COLOR_GRAY_200) });
             Scene.Button("Effect", canvas, "Effect").gameObject.AddComponent<ButtonEffect>();
             DropdownItem item = Scene.Add<Image>("Item", canvas).gameObject.AddComponent<DropdownItem>();
@@ -104,7 +89,7 @@ namespace Example
             item.onClick.AddListener(clicked => itemResult.text = "clicked " + clicked.name);
 
             // L8, L9
-            Slide("Slide", canvas);
+            Scene.Slide("Slide", canvas);
             RoundImage round = Scene.Add<RoundImage>("Round", canvas).Set("_outlineEnable", true).Set("_outlineThickness", 2f);
             round.rectTransform.sizeDelta = new Vector2(200, 100);
             Job("Round.Shadow", canvas, () => "shadow " + (round.shadowEnable = !round.shadowEnable));
@@ -113,7 +98,6 @@ namespace Example
             GameObject frame = Scene.Object("Frame", canvas);
             ((RectTransform)frame.transform).sizeDelta = new Vector2(300, 200);
             RectTransform fill = (RectTransform)Scene.Object("Frame.Fill", frame).transform;
-            fill.sizeDelta = new Vector2(40, 40);
             fill.anchoredPosition = new Vector2(10, 5);
             fill.localScale = Vector3.one * 0.5f;
             Job("Frame.Match", frame, () => { fill.SetMatchParent(); return $"fill {fill.rect.size} at {fill.anchoredPosition} scale {fill.localScale}"; });
@@ -127,22 +111,18 @@ namespace Example
             Job("Info.Expand", canvas, () => { info.Expand(); return "expanded"; });
             GameObject file = Scene.Object("File", canvas);
             Toggle check = Scene.Object("File.Check", file, typeof(Image)).AddComponent<Toggle>();
-            Text[] labels = new[] { "report.txt", "2024-01-02", "4 KB", "Text" }.Select((label, i) =>
-            {
-                Text text = Scene.Add<Text>("File." + i, file);
-                text.text = label;
-                text.color = UIDefine.COLOR_GRAY_150;
-                return text;
-            }).ToArray();
+            Text[] labels = "report.txt|2024-01-02|4 KB|Text".Split('|')
+                .Select((label, i) => Scene.Add<Text>("File." + i, file).Set("m_Text", label).Set("m_Color", UIDefine.COLOR_GRAY_150)).ToArray();
             file.AddComponent<FileUI>().Set("toggle", check)
                 .Set("nameText", labels[0]).Set("dateModifiedText", labels[1]).Set("sizeText", labels[2]).Set("kindText", labels[3]);
             Scene.Add<Rotator>("Rotator", canvas).Set("rotationSpeed", 90f);
 
+            BluetoothPanel.Build(canvas);
             canvas.SetActive(true);
             return canvas;
         }
 
-        /// <summary>A button that runs the job and a text NAME.Result showing what it returned (null: left as it is).</summary>
+        /// <summary>A button running the job and a text NAME.Result showing what it returns (null: unchanged).</summary>
         private static TMP_Text Job(string name, GameObject parent, Func<string> run)
         {
             Button button = Scene.Button(name, parent, name.Substring(name.IndexOf('.') + 1));
@@ -151,14 +131,12 @@ namespace Example
             return result;
         }
 
-        /// <summary>Lists the progress values of one run (a new run starts after 1).</summary>
         private static void Progress(TMP_Text text, string kind, float progress)
         {
             string shown = text.text.Length > 0 && !text.text.EndsWith(" 1") ? text.text : kind;
             text.text = shown + FormattableString.Invariant($" {progress:0.##}");
         }
 
-        /// <summary>A dialog (a DialogBase with a text and the dismiss button, hidden) and the demo showing it.</summary>
         private static void Dialog<T>(GameObject canvas, string name, string show, string dismiss, string dialog) where T : MonoBehaviour
         {
             GameObject box = Scene.Object(name, canvas);
@@ -178,13 +156,13 @@ namespace Example
                 .Set("_essentialPaths", Activator.CreateInstance(type, true).Set("_paths", essential.ToList())).Set("_groupPaths", groups);
         }
 
-        private static Array Guides(params (RuntimePlatform platform, int width, int height, bool full)[] guides)
+        private static Array Guides(params (RuntimePlatform, int, int, bool)[] guides)
         {
             Type type = typeof(Display).GetNestedType("Guide", BindingFlags.NonPublic);
             Array array = Array.CreateInstance(type, guides.Length);
             for (int i = 0; i < guides.Length; i++)
-                array.SetValue(Activator.CreateInstance(type, true).Set("m_Platform", guides[i].platform)
-                    .Set("m_Size", new Vector2Int(guides[i].width, guides[i].height)).Set("m_IsFull", guides[i].full), i);
+                array.SetValue(Activator.CreateInstance(type, true).Set("m_Platform", guides[i].Item1)
+                    .Set("m_Size", new Vector2Int(guides[i].Item2, guides[i].Item3)).Set("m_IsFull", guides[i].Item4), i);
             return array;
         }
 
@@ -193,32 +171,14 @@ namespace Example
             return (ColorAnimation.EventInfo)((object)new ColorAnimation.EventInfo()).Set("_eventID", id).Set("_color", color);
         }
 
-        /// <summary>A slide toggle 60 wide with a handle 26 wide, 2 from the ends.</summary>
-        public static SlideToggle Slide(string name, GameObject parent)
-        {
-            GameObject bar = Scene.Object(name, parent, typeof(Image));
-            ((RectTransform)bar.transform).sizeDelta = new Vector2(60, 30);
-            GameObject handle = Scene.Object(name + ".Handle", bar, typeof(Image));
-            ((RectTransform)handle.transform).sizeDelta = new Vector2(26, 26);
-            return bar.AddComponent<SlideToggle>().Set("_background", bar).Set("_handle", handle).Set("_offset", 2f)
-                .Set("_onBackgroundColor", UIDefine.COLOR_INFO).Set("_offBackgroundColor", UIDefine.COLOR_GRAY_100)
-                .Set("_onHandleColor", Color.white).Set("_offHandleColor", UIDefine.COLOR_GRAY_200);
-        }
-
-        /// <summary>What the action writes to the log (Console.Error).</summary>
+        /// <summary>What the action logs.</summary>
         public static string Logged(Action action)
         {
             TextWriter error = Console.Error;
             StringWriter log = new StringWriter();
             Console.SetError(log);
-            try
-            {
-                action();
-            }
-            finally
-            {
-                Console.SetError(error);
-            }
+            action();
+            Console.SetError(error);
             return log.ToString();
         }
     }

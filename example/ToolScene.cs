@@ -21,7 +21,6 @@ namespace Example
     {
         public static readonly List<UsbPort> ports = new List<UsbPort>();
         private static readonly List<BluetoothModule> spares = new List<BluetoothModule>();
-        private static readonly Color Gray = new Color(0.392f, 0.392f, 0.392f, 1f);
 
         public static ModularSetting Build(params string[] moduleTypes)
         {
@@ -33,7 +32,7 @@ namespace Example
             canvas.SetActive(false);
             Scene.Object("UsbSerial", canvas, typeof(UsbSerial));
             GameObject root = Scene.Object("ModularSetting", canvas);
-            SlideToggle settingType = SlideToggle("SettingType", root);
+            SlideToggle settingType = Scene.Slide("SettingType", root);
             Toggle pair = Scene.Toggle("Pair", root, "페어링");
             Toggle unpair = Scene.Toggle("Unpair", root, "페어링 해제");
             Button reset = Scene.Button("Reset", root, "초기화");
@@ -48,7 +47,7 @@ namespace Example
                 .Set("_pairToggle", pair).Set("_pairText", Scene.Label(pair))
                 .Set("_unpairToggle", unpair).Set("_unpairText", Scene.Label(unpair))
                 .Set("_resetButton", reset).Set("_resetText", Scene.Label(reset))
-                .Set("_disableTextColor", Gray)
+                .Set("_disableTextColor", UIDefine.COLOR_GRAY_100)
                 .Set("_leftSetting", left).Set("_rightSetting", right)
                 .Set("_rightGuideObject", guide).Set("_guideText", guideText)
                 .Set("_guideApplyButton", next).Set("_guideApplyText", Scene.Label(next))
@@ -95,18 +94,7 @@ namespace Example
                 .Set("_applyButton", Scene.Button(p + "Apply", info, "적용"))
                 .Set("_cancelButton", Scene.Button(p + "Cancel", info, "취소"))
                 .Set("_resetButton", reset)
-                .Set("_resetToggle", SlideToggle(p + "ResetToggle", info));
-        }
-
-        private static SlideToggle SlideToggle(string name, GameObject parent)
-        {
-            GameObject bar = Scene.Object(name, parent, typeof(Image));
-            ((RectTransform)bar.transform).sizeDelta = new Vector2(60, 30);
-            GameObject handle = Scene.Object(name + "Handle", bar, typeof(Image));
-            ((RectTransform)handle.transform).sizeDelta = new Vector2(26, 26);
-            return bar.AddComponent<SlideToggle>().Set("_background", bar).Set("_handle", handle).Set("_offset", 2f)
-                .Set("_onBackgroundColor", UIDefine.COLOR_INFO).Set("_offBackgroundColor", Gray)
-                .Set("_onHandleColor", Color.white).Set("_offHandleColor", Color.white);
+                .Set("_resetToggle", Scene.Slide(p + "ResetToggle", info));
         }
 
         /// <summary>Swaps the module on a port (number, /dev or COM name): the one pulled out lies aside and is plugged again for its type.</summary>

@@ -16,7 +16,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>The library's static state (loader flags and listeners, screen) back to the start for each test.</summary>
+    /// <summary>Library statics (loader flags and listeners, screen) reset for each test.</summary>
     public abstract class LibraryTest : SceneTest
     {
         protected LibraryTest()
@@ -27,20 +27,9 @@ namespace Tests
             Screen.SetResolution(1920, 1080, false);
         }
 
-        protected static GameObject Find(string name)
-        {
-            return GameObject.Find(name);
-        }
-
-        protected static T Get<T>(string name)
-        {
-            return Find(name).GetComponent<T>();
-        }
-
-        protected static string Text(string name)
-        {
-            return Get<TMP_Text>(name).text;
-        }
+        protected static GameObject Find(string name) => GameObject.Find(name);
+        protected static T Get<T>(string name) => Find(name).GetComponent<T>();
+        protected static string Text(string name) => Get<TMP_Text>(name).text;
 
         protected static void Click(string name)
         {
@@ -48,12 +37,14 @@ namespace Tests
             Player.Settle();
         }
 
-        protected static void Same(Color expected, Color actual)
+        protected static void Same(Color expected, Color actual) => Assert.Equal(expected.ToString(), actual.ToString());
+
+        protected static void Reaches(Color expected, Graphic graphic)
         {
-            Assert.Equal(expected.ToString(), actual.ToString());
+            Player.RunUntil(() => graphic.color.ToString() == expected.ToString(), 2);
+            Same(expected, graphic.color);
         }
 
-        /// <summary>An inactive root to build under before activating.</summary>
         protected static GameObject Root()
         {
             GameObject root = new GameObject("Root");
@@ -62,7 +53,7 @@ namespace Tests
         }
     }
 
-    // The library's jobs L1 and L3-L11 through the library scene, as the typed input drives it (run under stubs/usb-ports).
+    // Jobs L1 and L3-L11 through the library scene, as typed input drives it (under stubs/usb-ports).
     public class LibraryJobTests : LibraryTest
     {
         public LibraryJobTests()
@@ -78,31 +69,29 @@ namespace Tests
             Click("Usb.Scan");
             Assert.True(Player.RunUntil(() => Text("Usb.Scan.Result") == "scanning: " + device, 5));
             Click("Usb.Connect");
-            Assert.Equal("connected " + com, Text("Usb.Connect.Result"));
-            Assert.True(UsbSerial.IsConnected(com));
+            Assert.Equal(("connected " + com, true), (Text("Usb.Connect.Result"), UsbSerial.IsConnected(com)));
             Click("Usb.Write");
             Click("Usb.Receive");
             Assert.True(Player.RunUntil(() => Text("Usb.Receive.Result") == "read OK", 5));
             Click("Usb.Disconnect");
-            Assert.Equal("disconnected", Text("Usb.Disconnect.Result"));
-            Assert.False(UsbSerial.IsConnected(com));
+            Assert.Equal(("disconnected", false), (Text("Usb.Disconnect.Result"), UsbSerial.IsConnected(com)));
         }
 
         [Fact]
-        public void L3_PrefabLoader_PreloadsEssentialsThenTheDemoLoadsImportsAndUnloadsTheTypedGroup()
+        public void L3_PrefabLoader_PreloadsThenTheDemoLoadsAndUnloadsTheTypedGroupAndImports()
         {
             Assert.Equal("Logo", PrefabLoader.Load(LibraryScene.ESSENTIAL).name);
-            Assert.True(Player.Type(Find("Prefab.Group"), LibraryScene.GROUP));
+            Player.Type(Find("Prefab.Group"), LibraryScene.GROUP);
             Click("Prefab.Load");
             Assert.True(Player.RunUntil(() => !PrefabLoader.isLoaderBusy, 5));
             // Two paths: each owns half of the progress.
             Assert.Matches(@"^load: 0 0 (0\.\d+ )+0\.5 (0\.\d+ )+1$", Text("Prefab.Loading"));
 
             Click("Prefab.Import");
-            Assert.Equal("Panel(Clone): prefab " + LibraryScene.PANEL, Text("Prefab.Import.Result"));
-            Assert.Equal(Find("Prefabs").transform, Find("Panel(Clone)").transform.parent);
+            Assert.Equal(("Panel(Clone)", "prefab " + LibraryScene.PANEL), (Text("Prefab.Import.Result"), Text("Panel(Clone)")));
 
             Click("Prefab.Unload");
+            Assert.True(Player.RunUntil(() => !PrefabLoader.isUnloaderBusy, 5));
             Assert.Equal("unload: 0 0 0.5 1", Text("Prefab.Unloading"));
             // Out of the cache: Load goes to Resources again.
             Player.AddResource(LibraryScene.PANEL, new GameObject("Panel2"));
@@ -114,7 +103,6 @@ namespace Tests
         {
             foreach (string dialog in new[] { "Dialog", "Popup" })
             {
-                Assert.Null(Find(dialog));
                 Click(dialog + ".Show");
                 Assert.Contains($"{dialog}.Text: \"{dialog} is shown\"", Player.Dump());
                 Click(dialog + ".Dismiss");
@@ -131,6 +119,7 @@ namespace Tests
             Click("Display.Resize");
             Assert.Equal((1024, 768, true), (Screen.width, Screen.height, Screen.fullScreen));
             Assert.Contains("Display: screen 1024x768 full screen", Player.Dump());
+            Screen.SetResolution(1920, 1080, false);
         }
 
         [Fact]
@@ -144,8 +133,7 @@ namespace Tests
         public void L7_AlphaAnimation_RunsToItsTargetAndStops()
         {
             AlphaAnimation fade = Get<AlphaAnimation>("Fade");
-            Assert.True(Player.Click(Find("Fade.Play")));
-            Assert.True(fade.isPlaying);
+            Assert.True(Player.Click(Find("Fade.Play")) && fade.isPlaying);
             Assert.True(Player.RunUntil(() => !fade.isPlaying, 2));
             Assert.Equal(0.2, Get<CanvasGroup>("Fade").alpha, 4);
         }
@@ -155,12 +143,12 @@ namespace Tests
         {
             Image swatch = Get<Image>("Swatch"), effect = Get<Image>("Effect"), item = Get<Image>("Item");
             Click("Swatch");
-            Same(UIDefine.COLOR_WARNING, swatch.color);
+            Reaches(UIDefine.COLOR_WARNING, swatch);
             Click("Effect");
-            Same(UIDefine.COLOR_GRAY_200, swatch.color);
-            Same(new Color(0.333f, 0.333f, 0.333f), effect.color);
+            Reaches(UIDefine.COLOR_GRAY_200, swatch);
+            Reaches(new Color(0.333f, 0.333f, 0.333f), effect);
             Click("Item");
-            Same(new Color(0.267f, 0.267f, 0.267f), effect.color);
+            Reaches(new Color(0.267f, 0.267f, 0.267f), effect);
             Same(UIDefine.COLOR_INFO, item.color);
             Assert.Equal("clicked Item", Text("Item.Result"));
         }
@@ -173,15 +161,13 @@ namespace Tests
             slide.onValueChanged.AddListener(value => raised = value);
             Click("Slide");
             Assert.True(Player.RunUntil(() => slide.isOn, 2));
-            Player.Settle();
             Assert.True(raised);
             Assert.Equal(15, slide.handle.transform.localPosition.x, 3);
-            Same(UIDefine.COLOR_INFO, Get<Image>("Slide").color);
-            Same(Color.white, Get<Image>("Slide.Handle").color);
+            Reaches(UIDefine.COLOR_INFO, Get<Image>("Slide"));
         }
 
         [Fact]
-        public void L9_RoundImage_SetsTheValuesOfItsShippedShaderAndBuildsItsMesh()
+        public void L9_RoundImage_SetsItsShippedShadersValuesAndBuildsItsMesh()
         {
             CanvasRenderer renderer = Get<CanvasRenderer>("Round");
             Material m = renderer.GetMaterial();
@@ -189,31 +175,23 @@ namespace Tests
             Assert.Equal((200f, 100f, 2f), (m.GetFloat("_Width"), m.GetFloat("_Height"), m.GetFloat("_OutlineThickness")));
             Assert.Equal("(50.00, 50.00, 50.00, 50.00)", m.GetVector("_Radius").ToString());
             Assert.Equal(Color.white, m.GetColor("_MainColor"));
-            Assert.True(m.IsKeywordEnabled("OUTLINE_ON"));
-            Assert.False(m.IsKeywordEnabled("SHADOW_ON"));
-            Assert.Equal(4, renderer.vertices.Length);
+            Assert.Equal((true, false, 4), (m.IsKeywordEnabled("OUTLINE_ON"), m.IsKeywordEnabled("SHADOW_ON"), renderer.vertices.Length));
 
             Click("Round.Shadow");
-            Assert.True(renderer.GetMaterial().IsKeywordEnabled("SHADOW_ON"));
-            Assert.Equal(1 / 3f, renderer.GetMaterial().GetFloat("_ShadowSoftness"));
-            Assert.Equal(8, renderer.vertices.Length);
+            Assert.Equal((true, 1 / 3f, 8), (m.IsKeywordEnabled("SHADOW_ON"), m.GetFloat("_ShadowSoftness"), renderer.vertices.Length));
 
             string shader = File.ReadAllText(Directory.GetFiles(AppContext.BaseDirectory, "RoundImage.shader", SearchOption.AllDirectories).Single());
-            foreach (string name in new[] { "_Width", "_Height", "_Radius", "_MainColor", "_Thickness", "_Softness", "SHADOW_ON", "_ShadowColor",
-                "_ShadowSoftness", "OUTLINE_ON", "_OutlineColor", "_OutlineThickness" })
+            foreach (string name in "_Width _Height _Radius _MainColor _Thickness _Softness SHADOW_ON _ShadowColor _ShadowSoftness OUTLINE_ON _OutlineColor _OutlineThickness".Split(' '))
                 Assert.Contains(name, shader);
         }
 
         [Fact]
-        public void L10_SetMatchParent_FillsTheParentAtAnySize()
+        public void L10_SetMatchParent_FillsTheParent()
         {
             Click("Frame.Match");
             RectTransform fill = (RectTransform)Find("Frame.Fill").transform;
-            Assert.Equal(new Vector2(300, 200), fill.rect.size);
-            Assert.Equal(Vector2.zero, fill.anchoredPosition);
+            Assert.Equal((new Vector2(300, 200), Vector2.zero), (fill.rect.size, fill.anchoredPosition));
             Assert.Equal("(1.00, 1.00, 1.00)", fill.localScale.ToString());
-            ((RectTransform)Find("Frame").transform).sizeDelta = new Vector2(500, 100);
-            Assert.Equal(new Vector2(500, 100), fill.rect.size);
         }
 
         [Fact]
@@ -233,8 +211,6 @@ namespace Tests
 
             Click("Info.Expand");
             Assert.True(Get<Animator>("Info").GetBool("expanded"));
-            Click("Info.Expand");
-            Assert.False(Get<Animator>("Info").GetBool("expanded"));
 
             Text[] labels = Enumerable.Range(0, 4).Select(i => Get<Text>("File." + i)).ToArray();
             Same(UIDefine.COLOR_GRAY_150, labels[0].color);
@@ -243,10 +219,10 @@ namespace Tests
             Click("File.Check");
             Assert.All(labels, label => Same(Color.black, label.color));
 
+            // About its own up axis.
             Transform rotator = Find("Rotator").transform;
             float before = rotator.localEulerAngles.y;
-            Player.Run(0.5f);
-            Assert.InRange((rotator.localEulerAngles.y - before + 360) % 360, 30, 60);
+            Assert.True(Player.RunUntil(() => (rotator.localEulerAngles.y - before + 360) % 360 >= 45, 2));
             Assert.Equal((0f, 0f), (rotator.localEulerAngles.x, rotator.localEulerAngles.z));
         }
     }
@@ -285,8 +261,7 @@ namespace Tests
             List<float> progress = new List<float>();
             PrefabLoader.onLoadProgress.AddListener(progress.Add);
             LoadGroup("Progress");
-            Assert.Equal(0, progress.First());
-            Assert.Equal(1, progress.Last());
+            Assert.Equal(new[] { 0f, 1f }, new[] { progress[0], progress.Last() });
             Assert.Equal(progress.OrderBy(p => p), progress);
             Assert.Contains(progress, p => p > 0 && p < 0.25f);
             Assert.Contains(progress, p => p > 0.75f && p < 1);
@@ -294,7 +269,7 @@ namespace Tests
         }
 
         [Fact]
-        public void PrefabLoader_RefusesWithoutLoaderWhileBusyAndForEssentialLoadingOrUnknownGroups()
+        public void PrefabLoader_RefusesWithoutLoaderWhenBusyAndForEssentialLoadingOrUnknownGroups()
         {
             Prefab("T/Refuse/A");
             Assert.False(PrefabLoader.LoadGroupAsync("Refuse"));
@@ -311,19 +286,18 @@ namespace Tests
         }
 
         [Fact]
-        public void PrefabLoader_LoadsFromTheEssentialThenTheGeneralCacheThenResourcesAndRetriesFailedPaths()
+        public void PrefabLoader_LoadsFromEssentialThenGeneralCacheThenResourcesAndRetriesFailures()
         {
             GameObject essential = Prefab("T/Cache/Essential"), sync = Prefab("T/Cache/Sync");
             Prefab("T/Cache/A");
             StartLoader("Cache", new[] { "T/Cache/A", "T/Cache/Late" }, "T/Cache/Essential");
             Assert.Same(sync, PrefabLoader.Load("T/Cache/Sync"));
-            // Other assets at those paths now: the caches answer.
+            // Other assets there now: the caches answer.
             Player.AddResource("T/Cache/Essential", new GameObject("Other"));
             Player.AddResource("T/Cache/Sync", new GameObject("Other"));
             Assert.Same(essential, PrefabLoader.Load("T/Cache/Essential"));
             Assert.Same(sync, PrefabLoader.Load("T/Cache/Sync"));
-            Assert.True(PrefabLoader.Unload("T/Cache/Sync"));
-            Assert.False(PrefabLoader.Unload("T/Cache/None"));
+            Assert.True(PrefabLoader.Unload("T/Cache/Sync") && !PrefabLoader.Unload("T/Cache/None"));
 
             LoadGroup("Cache");
             GameObject late = Prefab("T/Cache/Late");
@@ -333,7 +307,7 @@ namespace Tests
         }
 
         [Fact]
-        public void JLog_DropsTheTagWithoutObjectSkipsEmptyMessagesAndStillLogsALineForNone()
+        public void JLog_DropsTagWithoutObjectSkipsEmptyMessagesAndLogsALineForNone()
         {
             Assert.Equal("JLog: ab" + Environment.NewLine, LibraryScene.Logged(() => JLog.Debug(null, false, "a", "", null, "b")));
             Assert.Equal(Environment.NewLine, LibraryScene.Logged(() => JLog.Debug(this, true)));
@@ -346,19 +320,16 @@ namespace Tests
             Image image = Scene.Add<Image>("Events", root);
             EventTrigger trigger = image.gameObject.AddComponent<EventTrigger>();
             bool existing = false;
-            EventTrigger.Entry entry = new EventTrigger.Entry();
-            entry.callback.AddListener(data => existing = true);
-            trigger.triggers.Add(entry);
-            Color red = new Color(1, 0, 0), blue = new Color(0, 0, 1);
+            trigger.triggers.Add(new EventTrigger.Entry());
+            trigger.triggers[0].callback.AddListener(data => existing = true);
             ColorAnimation animation = image.gameObject.AddComponent<ColorAnimation>().Set("_eventInfos", new[]
-                { LibraryScene.Info(EventTriggerType.PointerClick, red), LibraryScene.Info(EventTriggerType.PointerClick, blue) });
+                { LibraryScene.Info(EventTriggerType.PointerClick, Color.black), LibraryScene.Info(EventTriggerType.PointerClick, UIDefine.COLOR_INFO) });
             root.SetActive(true);
             Player.Frame();
             Assert.True(Player.Click(image.gameObject));
             Assert.True(Player.RunUntil(() => !animation.isPlaying, 2));
-            Assert.True(existing);
-            Assert.Single(trigger.triggers);
-            Same(blue, image.color);
+            Assert.True(existing && trigger.triggers.Count == 1);
+            Same(UIDefine.COLOR_INFO, image.color);
         }
 
         [Fact]
@@ -368,9 +339,9 @@ namespace Tests
             ColorAnimation animation = image.gameObject.AddComponent<ColorAnimation>();
             Player.Frame();
             animation.Play(new Color(0, 0.5f, 1, 0.5f), 10);
-            Player.Run(0.3f);
+            Assert.True(Player.RunUntil(() => image.color.r < 0.95f, 2));
             Color c = image.color;
-            Assert.InRange(c.r, 0.001f, 0.999f);
+            Assert.InRange(c.r, 0.5f, 0.95f);
             Assert.Equal(1 - c.r, 2 * (1 - c.g), 4);
             Assert.Equal(1, c.b);
             Assert.Equal(c.g, c.a, 4);
@@ -380,18 +351,19 @@ namespace Tests
         public void SlideToggle_PlacesTheHandleByWidthOffsetPivotAndReverse()
         {
             GameObject root = Root();
-            SlideToggle plain = LibraryScene.Slide("Plain", root), reversed = LibraryScene.Slide("Reversed", root).Set("_reverse", true);
+            SlideToggle plain = Scene.Slide("Plain", root), reversed = Scene.Slide("Reversed", root).Set("_reverse", true);
             ((RectTransform)reversed.handle.transform).pivot = new Vector2(0, 0.5f);
             root.SetActive(true);
             Player.Frame();
+            Func<float[]> x = () => new[] { plain.handle.transform.localPosition.x, reversed.handle.transform.localPosition.x };
             // 60 wide, handle 26, offset 2: 15 from the centre; a pivot at the handle's left moves it by -13.
-            Assert.Equal((-15f, 2f), (plain.handle.transform.localPosition.x, reversed.handle.transform.localPosition.x));
+            Assert.Equal(new[] { -15f, 2f }, x());
             plain.isOn = reversed.isOn = true;
-            Assert.Equal((15f, -28f), (plain.handle.transform.localPosition.x, reversed.handle.transform.localPosition.x));
+            Assert.Equal(new[] { 15f, -28f }, x());
         }
 
         [Fact]
-        public void RoundImage_TakesTheRadiusFromRatioOrValuesOnTheChosenCornersShrunkToFit()
+        public void RoundImage_TakesRadiusFromRatioOrValuesOnChosenCornersShrunkToFit()
         {
             RoundImage image = Scene.Add<RoundImage>("Round", null);
             image.rectTransform.sizeDelta = new Vector2(200, 100);

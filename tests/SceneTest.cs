@@ -1,4 +1,5 @@
 using System;
+using DormeTix.Unity.Engine.IO;
 using Example;
 using StandIn;
 
@@ -16,6 +17,8 @@ namespace Tests
 
         public void Dispose()
         {
+            // A scan left running would outlive the scene in UsbSerial's static state.
+            UsbSerial.StopScan();
             Player.Reset();
             ToolScene.Unplug();
         }
