@@ -63,9 +63,9 @@ namespace Example
                     done = Player.Type(target, words.Length > 2 ? words[2] : "");
                     break;
                 case "wait":
-                    done = words.Length > 1 && float.TryParse(words[1], out float seconds);
-                    if (done)
-                        Player.Run(float.Parse(words[1]));
+                    float seconds = 0;
+                    done = words.Length > 1 && float.TryParse(words[1], out seconds);
+                    Player.Run(seconds);
                     break;
                 case "show":
                     Console.Write(Player.Dump());
@@ -80,7 +80,7 @@ namespace Example
                     break;
             }
             if (!done)
-                Console.WriteLine(target == null && words[0] != "wait" && words[0] != "plug" ? "  no such active object" : "  nothing happened");
+                Console.WriteLine(words[0] is "click" or "choose" or "type" && target == null ? "  no such active object" : "  nothing happened");
             return true;
         }
     }
