@@ -367,15 +367,14 @@ namespace StandIn
                     else if (value is UnityEventBase)
                         f.SetValue(o, Activator.CreateInstance(value.GetType()));
                     else if (value is Object[] array)
-                        f.SetValue(o, array.Select(e => e != null && map.TryGetValue(e, out Object c) ? c : e).ToArray().CastArray(array));
+                    {
+                        Object[] copy = (Object[])array.Clone();
+                        for (int i = 0; i < copy.Length; i++)
+                            if (copy[i] is object && map.TryGetValue(copy[i], out Object mapped))
+                                copy[i] = mapped;
+                        f.SetValue(o, copy);
+                    }
                 }
-        }
-
-        private static Array CastArray(this Object[] items, Array like)
-        {
-            Array result = Array.CreateInstance(like.GetType().GetElementType(), items.Length);
-            Array.Copy(items, result, items.Length);
-            return result;
         }
 
         // --- Coroutines ---

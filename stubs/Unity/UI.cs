@@ -35,8 +35,6 @@ namespace UnityEngine.UI
     public class VertexHelper
     {
         internal readonly List<Vector3> positions = new List<Vector3>();
-        internal readonly List<Color32> colors = new List<Color32>();
-        internal readonly List<Vector2> uvs = new List<Vector2>();
         internal readonly List<int> indices = new List<int>();
 
         public int currentVertCount
@@ -47,16 +45,13 @@ namespace UnityEngine.UI
         public void Clear()
         {
             positions.Clear();
-            colors.Clear();
-            uvs.Clear();
             indices.Clear();
         }
 
+        /// <summary>Only the position is kept: nothing is drawn.</summary>
         public void AddVert(Vector3 position, Color32 color, Vector2 uv0)
         {
             positions.Add(position);
-            colors.Add(color);
-            uvs.Add(uv0);
         }
 
         public void AddTriangle(int idx0, int idx1, int idx2)

@@ -107,14 +107,12 @@ namespace DormeTix.Unity.EmbeddedSystem.Bluetooth.Microchip
         {
             get
             {
-                switch (value)
+                foreach (Baudrate baudrate in Enum.GetValues(typeof(Baudrate)))
                 {
-                    case "03": return Baudrate._115200;
-                    case "04": return Baudrate._57600;
-                    case "07": return Baudrate._19200;
-                    case "09": return Baudrate._9600;
-                    default: return Baudrate.NONE;
+                    if (Request.GetBaudrateCode(baudrate) == value) { return baudrate; }
                 }
+
+                return Baudrate.NONE;
             }
         }
     }
