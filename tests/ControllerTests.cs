@@ -1,4 +1,5 @@
 using System;
+using System.Text;
 using DormeTix.Unity.EmbeddedSystem.Bluetooth;
 using DormeTix.Unity.EmbeddedSystem.IO;
 using StandIn.Devices;
@@ -58,6 +59,23 @@ namespace Tests
             {
                 Controller.Close();
                 Port.Dispose();
+            }
+        }
+
+        // A module whose every reply ends after its first line, as a read that stops before the module's OK.
+        private sealed class CutShort : BluetoothModule
+        {
+            private readonly BluetoothModule _module;
+
+            public CutShort(BluetoothModule module) : base(module.Baud)
+            {
+                _module = module;
+            }
+
+            protected override void Take(char c, StringBuilder input, StringBuilder reply)
+            {
+                string answer = Encoding.UTF8.GetString(_module.Receive(new[] { (byte)c }));
+                reply.Append(answer.Contains("\r\n") ? answer.Substring(0, answer.IndexOf("\r\n") + 2) : answer);
             }
         }
 
@@ -221,6 +239,31 @@ namespace Tests
                 Assert.True(string.IsNullOrEmpty(read.name));
                 Assert.Equal(Baudrate.NONE, read.baudrate);
                 Assert.False(controller.SetModuleInformation(new Module(type) { name = "Echo", baudrate = Baudrate._9600 }));
+                if (controller is DormeTix.Unity.EmbeddedSystem.Bluetooth.Shenzhen.Controller shenzhen)
+                    Assert.False(shenzhen.SetRemotePairAddress(PEER));
+            }
+        }
+
+        [Theory]
+        [InlineData(ModuleType.RAYSON)]
+        [InlineData(ModuleType.SHENZHEN)]
+        public void RepliesCutBeforeOK_FailAndKeepThePortsRate(ModuleType type)
+        {
+            using (Rig rig = new Rig(type))
+            {
+                Controller controller = rig.Open();
+                Baudrate rate = controller.baudrate;
+                rig.Port.Module = new CutShort(rig.Module);
+
+                Assert.False(controller.SetName("Golf"));
+                Assert.False(controller.SetBaudrate(rate == Baudrate._9600 ? Baudrate._57600 : Baudrate._9600));
+                Assert.Equal(rate, controller.baudrate);
+                if (controller is DormeTix.Unity.EmbeddedSystem.Bluetooth.Rayson.Controller rayson)
+                    Assert.Equal((false, false, false, false, false), (rayson.DisablePinCode(), rayson.SetMode(ModuleMode.MASTER),
+                        rayson.ClearPairAddress(), rayson.SetPairAddress(PEER), rayson.SetAutoConnectMode(true)));
+                else if (controller is DormeTix.Unity.EmbeddedSystem.Bluetooth.Shenzhen.Controller shenzhen)
+                    Assert.Equal((false, false, false, false, false, false), (shenzhen.SetMode(ModuleMode.MASTER), shenzhen.SetAutoConnectMode(true),
+                        shenzhen.SetAutoSearchMode(false), shenzhen.ClearPairAddress(), shenzhen.Reset(), shenzhen.Reboot()));
             }
         }
 

@@ -78,6 +78,17 @@ namespace Tests
         }
 
         [Fact]
+        public void UsbSerial_APortClosedUnderItIsDroppedOnDisconnectAndConnectsAgain()
+        {
+            string com = ToolScene.ports[0].ComName;
+            Assert.True(UsbSerial.Connect(com));
+            UsbSerial.GetPort(com).Close(); // as when the adapter is pulled out
+            Assert.False(UsbSerial.Disconnect(com));
+            Assert.True(UsbSerial.Connect(com));
+            Assert.True(UsbSerial.Disconnect(com));
+        }
+
+        [Fact]
         public void L3_PrefabLoader_PreloadsThenTheDemoLoadsAndUnloadsTheTypedGroupAndImports()
         {
             Assert.Equal("Logo", PrefabLoader.Load(LibraryScene.ESSENTIAL).name);
@@ -298,8 +309,12 @@ namespace Tests
             Assert.Same(essential, PrefabLoader.Load("T/Cache/Essential"));
             Assert.Same(sync, PrefabLoader.Load("T/Cache/Sync"));
             Assert.True(PrefabLoader.Unload("T/Cache/Sync") && !PrefabLoader.Unload("T/Cache/None"));
+            Assert.Equal("Other", PrefabLoader.Load("T/Cache/Sync").name);
 
-            LoadGroup("Cache");
+            // Loaded at once while the group waits on it: the group load still ends.
+            Assert.True(PrefabLoader.LoadGroupAsync("Cache"));
+            PrefabLoader.Load("T/Cache/A");
+            Assert.True(Player.RunUntil(() => !PrefabLoader.isLoaderBusy, 5));
             GameObject late = Prefab("T/Cache/Late");
             LoadGroup("Cache");
             Player.AddResource("T/Cache/Late", new GameObject("Other"));

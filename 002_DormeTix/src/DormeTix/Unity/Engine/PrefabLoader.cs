@@ -190,7 +190,7 @@ namespace DormeTix.Unity.Engine
                         }
                         else
                         {
-                            _loadedObjects.Add(path, resource);
+                            _loadedObjects[path] = resource;
                         }
                     }
                 }
@@ -335,7 +335,8 @@ namespace DormeTix.Unity.Engine
             {
                 try
                 {
-                    Resources.UnloadAsset(_loadedObjects[path]);
+                    _loadedObjects.Remove(path);
+                    Resources.UnloadUnusedAssets();
                     return true;
                 }
                 catch (Exception e)

@@ -280,11 +280,14 @@ namespace DormeTix.Unity.Engine.IO
         /// </summary>
         public static bool Disconnect(SerialPort port)
         {
-            if (!_instance || port == null || !IsConnected(port))
+            if (!_instance || port == null)
                 return false;
 
             if (_connectedPorts.ContainsKey(port.PortName) && _connectedPorts[port.PortName] == port)
                 _connectedPorts.Remove(port.PortName);
+
+            if (!IsConnected(port))
+                return false;
 
             try
             {

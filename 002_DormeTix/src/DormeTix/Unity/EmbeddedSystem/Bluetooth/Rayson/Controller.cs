@@ -243,9 +243,11 @@ namespace DormeTix.Unity.EmbeddedSystem.Bluetooth.Rayson
 
             if (response == null) { return false; }
 
-            this.baudrate = baudrate; //포트자체의 통신속도 변경
             response.baudrate = baudrate;
-            return response.isSucceeded;
+            if (!response.isSucceeded) { return false; }
+
+            this.baudrate = baudrate; //포트자체의 통신속도 변경
+            return true;
         }
 
         public bool DisablePinCode()

@@ -132,9 +132,9 @@ namespace DormeTix.Unity.EmbeddedSystem.Bluetooth.Rayson
                 if (string.IsNullOrEmpty(message = RemoveUpToPhrase(message, command))) { return false; }
 
                 message = RemoveCarriageReturnAndLineFeed(message);
-                message = message.Substring(command.Length, "OK".Length);
+                message = message.Substring(command.Length);
 
-                return message == "OK";
+                return message.StartsWith("OK");
             }
         }
     }
@@ -156,9 +156,9 @@ namespace DormeTix.Unity.EmbeddedSystem.Bluetooth.Rayson
                 if (string.IsNullOrEmpty(message = RemoveUpToPhrase(message, command))) { return false; }
 
                 message = RemoveCarriageReturnAndLineFeed(message);
-                message = message.Substring(command.Length, "OK".Length);
+                message = message.Substring(command.Length);
 
-                return message == "OK";
+                return message.StartsWith("OK");
             }
         }
     }
@@ -278,9 +278,9 @@ namespace DormeTix.Unity.EmbeddedSystem.Bluetooth.Rayson
                 if (string.IsNullOrEmpty(message = RemoveUpToPhrase(message, command))) { return false; }
 
                 message = RemoveCarriageReturnAndLineFeed(message);
-                message = message.Substring(command.Length, "OK".Length);
+                message = message.Substring(command.Length);
 
-                return message == "OK";
+                return message.StartsWith("OK");
             }
         }
     }
@@ -360,9 +360,9 @@ namespace DormeTix.Unity.EmbeddedSystem.Bluetooth.Rayson
                 if (string.IsNullOrEmpty(message = RemoveUpToPhrase(message, command))) { return false; }
 
                 message = RemoveCarriageReturnAndLineFeed(message);
-                message = message.Substring(command.Length, "OK".Length);
+                message = message.Substring(command.Length);
 
-                return message == "OK";
+                return message.StartsWith("OK");
             }
         }
     }
@@ -385,9 +385,9 @@ namespace DormeTix.Unity.EmbeddedSystem.Bluetooth.Rayson
                 if (string.IsNullOrEmpty(message = RemoveUpToPhrase(message, command))) { return false; }
 
                 message = RemoveCarriageReturnAndLineFeed(message);
-                message = message.Substring(command.Length, "OK".Length);
+                message = message.Substring(command.Length);
 
-                return message == "OK";
+                return message.StartsWith("OK");
             }
         }
     }
@@ -409,9 +409,9 @@ namespace DormeTix.Unity.EmbeddedSystem.Bluetooth.Rayson
                 if (string.IsNullOrEmpty(message = RemoveUpToPhrase(message, command))) { return false; }
 
                 message = RemoveCarriageReturnAndLineFeed(message);
-                message = message.Substring(command.Length, "OK".Length);
+                message = message.Substring(command.Length);
 
-                return message == "OK";
+                return message.StartsWith("OK");
             }
         }
     }
@@ -437,9 +437,9 @@ namespace DormeTix.Unity.EmbeddedSystem.Bluetooth.Rayson
                 }
 
                 message = RemoveCarriageReturnAndLineFeed(message);
-                message = message.Substring(command.Length, "OK".Length);
+                message = message.Substring(command.Length);
 
-                return message == "OK";
+                return message.StartsWith("OK");
             }
         }
     }

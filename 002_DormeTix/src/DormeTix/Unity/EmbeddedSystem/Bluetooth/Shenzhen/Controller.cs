@@ -104,7 +104,7 @@ namespace DormeTix.Unity.EmbeddedSystem.Bluetooth.Shenzhen
                 return false;
             }
 
-            bool isSucceeded = Unpair() & Reset();
+            bool isSucceeded = Unpair() & EnterCommandMode() & Reset();
             if (!isSucceeded)
             {
                 Debug.Log("모듈 초기화 실패");

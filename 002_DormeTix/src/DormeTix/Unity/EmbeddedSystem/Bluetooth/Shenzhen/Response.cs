@@ -68,8 +68,8 @@ namespace DormeTix.Unity.EmbeddedSystem.Bluetooth.Shenzhen
                 else
                 {
                     response = RemoveCarriageReturnAndLineFeed(response);
-                    response = response.Substring(commonResponse.Length, $"{"OK"}".Length);
-                    if (response != $"{"OK"}")
+                    response = response.Substring(commonResponse.Length);
+                    if (!response.StartsWith($"{"OK"}"))
                     {
                         return false;
                     }
@@ -101,8 +101,8 @@ namespace DormeTix.Unity.EmbeddedSystem.Bluetooth.Shenzhen
                 else
                 {
                     response = RemoveCarriageReturnAndLineFeed(response);
-                    response = response.Substring(commonResponse.Length, $"{"OK"}".Length);
-                    if (response != $"{"OK"}")
+                    response = response.Substring(commonResponse.Length);
+                    if (!response.StartsWith($"{"OK"}"))
                     {
                         return false;
                     }
@@ -198,8 +198,8 @@ namespace DormeTix.Unity.EmbeddedSystem.Bluetooth.Shenzhen
                 else
                 {
                     response = RemoveCarriageReturnAndLineFeed(response);
-                    response = response.Substring(commonResponse.Length, $"{"OK"}".Length);
-                    if (response != $"{"OK"}")
+                    response = response.Substring(commonResponse.Length);
+                    if (!response.StartsWith($"{"OK"}"))
                     {
                         return false;
                     }
@@ -297,7 +297,7 @@ namespace DormeTix.Unity.EmbeddedSystem.Bluetooth.Shenzhen
                 }
 
                 string response = GetString(bytes);
-                string commonResponse = RemoveFirstATCommand($"{"AT+BAUD"}");
+                string commonResponse = RemoveFirstATCommand($"{"AT+BAUD"}{"="}");
 
                 if (string.IsNullOrEmpty(response = RemoveUpToPhrase(response, commonResponse)))
                 {
@@ -328,15 +328,15 @@ namespace DormeTix.Unity.EmbeddedSystem.Bluetooth.Shenzhen
                             return false;
                     }
 
-                    response = response.Substring(commonResponse.Length + 1);
+                    response = response.Substring(commonResponse.Length);
                     if (!response.StartsWith(baudrateString))
                     {
                         return false;
                     }
 
                     response = RemoveCarriageReturnAndLineFeed(response);
-                    response = response.Substring(1, $"{"OK"}".Length);
-                    if (response != $"{"OK"}")
+                    response = response.Substring(1);
+                    if (!response.StartsWith($"{"OK"}"))
                     {
                         return false;
                     }
@@ -407,8 +407,8 @@ namespace DormeTix.Unity.EmbeddedSystem.Bluetooth.Shenzhen
                 else
                 {
                     response = RemoveCarriageReturnAndLineFeed(response);
-                    response = response.Substring(commonResponse.Length, $"{"OK"}".Length);
-                    if (response != $"{"OK"}")
+                    response = response.Substring(commonResponse.Length);
+                    if (!response.StartsWith($"{"OK"}"))
                     {
                         return false;
                     }
@@ -470,8 +470,8 @@ namespace DormeTix.Unity.EmbeddedSystem.Bluetooth.Shenzhen
                 else
                 {
                     response = RemoveCarriageReturnAndLineFeed(response);
-                    response = response.Substring(commonResponse.Length, $"{"OK"}".Length);
-                    if (response != $"{"OK"}")
+                    response = response.Substring(commonResponse.Length);
+                    if (!response.StartsWith($"{"OK"}"))
                     {
                         return false;
                     }

@@ -27,9 +27,9 @@ namespace DormeTix.Unity.EmbeddedSystem.Bluetooth.Shenzhen
                 }
 
                 message = RemoveCarriageReturnAndLineFeed(message);
-                message = message.Substring(command.Length, "OK".Length);
+                message = message.Substring(command.Length);
 
-                return message == "OK";
+                return message.StartsWith("OK");
             }
         }
     }

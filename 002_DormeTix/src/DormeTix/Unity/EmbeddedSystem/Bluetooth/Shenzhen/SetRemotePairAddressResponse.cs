@@ -12,7 +12,7 @@ namespace DormeTix.Unity.EmbeddedSystem.Bluetooth.Shenzhen
         {
             get
             {
-                return string.IsNullOrEmpty(RemoveUpToPhrase(GetString(bytes), "AT+CONA"));
+                return !string.IsNullOrEmpty(RemoveUpToPhrase(GetString(bytes), RemoveFirstATCommand("AT+CONA")));
             }
         }
     }
