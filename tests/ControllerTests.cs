@@ -1,5 +1,6 @@
 using System;
 using System.Text;
+using System.Text.RegularExpressions;
 using DormeTix.Unity.EmbeddedSystem.Bluetooth;
 using DormeTix.Unity.EmbeddedSystem.IO;
 using StandIn.Devices;
@@ -62,21 +63,28 @@ namespace Tests
             }
         }
 
-        // A module whose every reply ends after its first line, as a read that stops before the module's OK.
+        // A module whose every reply is cut short by cut, as a read that stops early.
         private sealed class CutShort : BluetoothModule
         {
             private readonly BluetoothModule _module;
+            private readonly Func<string, string> _cut;
 
-            public CutShort(BluetoothModule module) : base(module.Baud)
+            public CutShort(BluetoothModule module, Func<string, string> cut) : base(module.Baud)
             {
                 _module = module;
+                _cut = cut;
             }
 
             protected override void Take(char c, StringBuilder input, StringBuilder reply)
             {
-                string answer = Encoding.UTF8.GetString(_module.Receive(new[] { (byte)c }));
-                reply.Append(answer.Contains("\r\n") ? answer.Substring(0, answer.IndexOf("\r\n") + 2) : answer);
+                reply.Append(_cut(Encoding.UTF8.GetString(_module.Receive(new[] { (byte)c }))));
             }
+        }
+
+        // Ends a reply after its first line, before the module's OK.
+        private static string FirstLine(string answer)
+        {
+            return answer.Contains("\r\n") ? answer.Substring(0, answer.IndexOf("\r\n") + 2) : answer;
         }
 
         [Theory]
@@ -253,7 +261,7 @@ namespace Tests
             {
                 Controller controller = rig.Open();
                 Baudrate rate = controller.baudrate;
-                rig.Port.Module = new CutShort(rig.Module);
+                rig.Port.Module = new CutShort(rig.Module, FirstLine);
 
                 Assert.False(controller.SetName("Golf"));
                 Assert.False(controller.SetBaudrate(rate == Baudrate._9600 ? Baudrate._57600 : Baudrate._9600));
@@ -264,6 +272,24 @@ namespace Tests
                 else if (controller is DormeTix.Unity.EmbeddedSystem.Bluetooth.Shenzhen.Controller shenzhen)
                     Assert.Equal((false, false, false, false, false, false), (shenzhen.SetMode(ModuleMode.MASTER), shenzhen.SetAutoConnectMode(true),
                         shenzhen.SetAutoSearchMode(false), shenzhen.ClearPairAddress(), shenzhen.Reset(), shenzhen.Reboot()));
+            }
+        }
+
+        [Theory]
+        [InlineData(ModuleType.RAYSON)]
+        [InlineData(ModuleType.SHENZHEN)]
+        public void ValuesCutShort_ReadAsTheDefaults(ModuleType type)
+        {
+            using (Rig rig = new Rig(type))
+            {
+                Controller controller = rig.Open();
+                // Shenzhen's "+KEY=" lines lose their values, Rayson's address its last bytes.
+                rig.Port.Module = new CutShort(rig.Module, answer => Regex.Replace(answer, @"(\+[A-Z]+=|02[0-9A-F]{4})[^\r]*", "$1"));
+
+                Assert.Equal(Module.DEFAULT_ADDRESS, controller.GetAddress());
+                if (controller is DormeTix.Unity.EmbeddedSystem.Bluetooth.Shenzhen.Controller shenzhen)
+                    Assert.Equal((Baudrate.NONE, ModuleMode.NONE, false, false),
+                        (shenzhen.GetBaudrate(), shenzhen.GetMode(), shenzhen.GetAutoConnectMode(), shenzhen.GetAutoSearchMode()));
             }
         }
 

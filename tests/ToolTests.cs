@@ -171,6 +171,7 @@ namespace Tests
             Do("click Pair");
 
             Assert.Equal((true, m[1].Address, false), (m[0].IsMaster, m[0].PairAddress, m[1].IsMaster));
+            Assert.False(GameObject.Find("Pair").GetComponent<Toggle>().isOn);
         }
 
         [Fact]

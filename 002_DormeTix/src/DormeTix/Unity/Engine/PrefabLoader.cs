@@ -226,7 +226,6 @@ namespace DormeTix.Unity.Engine
                 // 패스가 유효하고 이미 로드된 오브젝트에 존재하는 경우
                 if (!string.IsNullOrEmpty(path) && _loadedObjects.ContainsKey(path) && _loadedObjects[path] != null)
                 {
-                    Destroy(_loadedObjects[path]);
                     _loadedObjects.Remove(path);
 
                     // After removing path i this reports i/count. With 4 paths that is 0, 0.25,

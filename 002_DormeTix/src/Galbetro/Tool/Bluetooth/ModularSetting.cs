@@ -87,7 +87,7 @@ namespace Galbetro.Tool.Bluetooth
             if (_settingTypeToggle.isOn)
             {
                 executable &= _rightSetting.IsPairExecutable();
-                excutableReset |= !_rightSetting.IsExecuteStatus();
+                excutableReset &= !_rightSetting.IsExecuteStatus();
             }
 
             if (isDual && executable)
@@ -158,6 +158,7 @@ namespace Galbetro.Tool.Bluetooth
             await _rightSetting.ExecutePair(_leftSetting.targetModule, false, true);
             await _rightSetting.ShowModuleInformation(false, false);
             await _leftSetting.ExecutePair(_rightSetting.targetModule, true, true);
+            _pairToggle.SetIsOnWithoutNotify(false);
         }
 
         private async void OnUnpairClick(bool isOn)

@@ -30,6 +30,10 @@ namespace DormeTix.Unity.EmbeddedSystem.Bluetooth
             {
                 return string.Empty;
             }
+            if (address.Length < 12)
+            {
+                return Bluetooth.Module.DEFAULT_ADDRESS;
+            }
             StringBuilder addressStr = new StringBuilder();
             for (int i = 0; i < 12; i += 2)
             {

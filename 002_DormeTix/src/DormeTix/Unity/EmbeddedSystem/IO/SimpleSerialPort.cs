@@ -179,9 +179,9 @@ namespace DormeTix.Unity.EmbeddedSystem.IO
                     int b = this._openPort.ReadByte();
                     if (b == -1)
                         break;
+                    list.Add((byte)b);
                     if ((DateTime.Now - startTime).TotalMilliseconds > timeout)
                         break;
-                    list.Add((byte)b);
                 }
             }
             catch (TimeoutException e)

@@ -89,7 +89,6 @@ namespace DormeTix.Unity.Engine.IO
 
         private IEnumerator Discover()
         {
-            onScanStarted?.Invoke();
             float startTime = Time.time;
             while (_isScanning && Time.time - startTime < 10)
             {
@@ -339,7 +338,7 @@ namespace DormeTix.Unity.Engine.IO
         {
             if (port == null || !port.IsOpen)
             {
-                OnError(port, "");
+                OnError(port, "port is not open");
                 yield break;
             }
 
@@ -367,7 +366,7 @@ namespace DormeTix.Unity.Engine.IO
 
             if (port.IsOpen)
             {
-                OnError(port, "");
+                OnError(port, "read failed");
                 Disconnect(port);
             }
         }

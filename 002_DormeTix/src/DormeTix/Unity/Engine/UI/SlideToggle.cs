@@ -73,7 +73,13 @@ namespace DormeTix.Unity.Engine.UI
         public bool isOn
         {
             get => _isOn;
-            set => SetOnOffValue(value);
+            set
+            {
+                // A click's slide still running is turned back, as a second click would.
+                if (_targetValue != _isOn && value == _isOn)
+                    Play(_targetValue = value);
+                SetOnOffValue(value);
+            }
         }
 
         public GameObject handle => _handle;

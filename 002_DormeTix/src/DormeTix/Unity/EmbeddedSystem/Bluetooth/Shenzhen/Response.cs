@@ -35,7 +35,7 @@ namespace DormeTix.Unity.EmbeddedSystem.Bluetooth.Shenzhen
                 }
                 else if (message.StartsWith($"{"0x"}"))
                 {
-                    message = message.Substring(14);
+                    message = message.Length > 14 ? message.Substring(14) : string.Empty;
                 }
                 else
                 {
@@ -231,6 +231,10 @@ namespace DormeTix.Unity.EmbeddedSystem.Bluetooth.Shenzhen
                 else
                 {
                     response = RemoveCarriageReturnAndLineFeed(response);
+                    if (response.Length < commonResponse.Length + 1 + 17)
+                    {
+                        return Bluetooth.Module.DEFAULT_ADDRESS;
+                    }
                     response = response.Substring(commonResponse.Length + 1, 17);
                 }
 
@@ -260,6 +264,10 @@ namespace DormeTix.Unity.EmbeddedSystem.Bluetooth.Shenzhen
                 else
                 {
                     response = RemoveCarriageReturnAndLineFeed(response);
+                    if (response.Length < commonResponse.Length + 2)
+                    {
+                        return Baudrate.NONE;
+                    }
                     response = response.Substring(commonResponse.Length + 1, 1);
 
                     switch (response)
@@ -368,6 +376,10 @@ namespace DormeTix.Unity.EmbeddedSystem.Bluetooth.Shenzhen
                 else
                 {
                     response = RemoveCarriageReturnAndLineFeed(response);
+                    if (response.Length < commonResponse.Length + 1)
+                    {
+                        return ModuleMode.NONE;
+                    }
                     response = response.Substring(commonResponse.Length, 1);
                     switch (response)
                     {
@@ -440,9 +452,9 @@ namespace DormeTix.Unity.EmbeddedSystem.Bluetooth.Shenzhen
                 else
                 {
                     response = RemoveCarriageReturnAndLineFeed(response);
-                    response = response.Substring(commonResponse.Length, 1);
+                    response = response.Substring(commonResponse.Length);
 
-                    return response == $"{1}";
+                    return response.StartsWith($"{1}");
                 }
             }
         }
@@ -503,9 +515,9 @@ namespace DormeTix.Unity.EmbeddedSystem.Bluetooth.Shenzhen
                 else
                 {
                     response = RemoveCarriageReturnAndLineFeed(response);
-                    response = response.Substring(commonResponse.Length, 1);
+                    response = response.Substring(commonResponse.Length);
 
-                    return response == $"{1}";
+                    return response.StartsWith($"{1}");
                 }
             }
         }
