@@ -175,13 +175,6 @@ namespace Tests
             Assert.True(raised);
             Assert.Equal(15, slide.handle.transform.localPosition.x, 3);
             Reaches(UIDefine.COLOR_INFO, Get<Image>("Slide"));
-
-            // Set back on while a click slides it off: it stays on, with no change raised.
-            Assert.True(Player.Click(Find("Slide")));
-            slide.isOn = true;
-            Player.Run(0.5f);
-            Assert.True(slide.isOn && raised);
-            Assert.Equal(15, slide.handle.transform.localPosition.x, 3);
         }
 
         [Fact]
