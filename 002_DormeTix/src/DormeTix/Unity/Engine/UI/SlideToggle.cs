@@ -77,7 +77,7 @@ namespace DormeTix.Unity.Engine.UI
             {
                 // A click's slide still running is turned back, as a second click would.
                 if (_targetValue != _isOn && value == _isOn)
-                    Play(_targetValue = value);
+                    OnClicked();
                 SetOnOffValue(value);
             }
         }
