@@ -8,7 +8,7 @@ namespace DormeTix.Unity.EmbeddedSystem.Bluetooth.Shenzhen
     {
         internal static byte[] GetCommandBytes(string command)
         {
-            command = $"{command}{"\r"}{"\n"}";
+            command = $"{command}\r\n";
             return Encoding.UTF8.GetBytes(command);
         }
     }
@@ -17,7 +17,7 @@ namespace DormeTix.Unity.EmbeddedSystem.Bluetooth.Shenzhen
     {
         internal ResetRequest()
         {
-            bytes = GetCommandBytes($"{"AT+DEFAULT"}");
+            bytes = GetCommandBytes("AT+DEFAULT");
         }
     }
 
@@ -25,7 +25,7 @@ namespace DormeTix.Unity.EmbeddedSystem.Bluetooth.Shenzhen
     {
         internal RebootRequest()
         {
-            bytes = GetCommandBytes($"{"AT+RESET"}");
+            bytes = GetCommandBytes("AT+RESET");
         }
     }
 
@@ -33,7 +33,7 @@ namespace DormeTix.Unity.EmbeddedSystem.Bluetooth.Shenzhen
     {
         internal EnterCommandModeRequest()
         {
-            bytes = GetCommandBytes($"{"AT"}");
+            bytes = GetCommandBytes("AT");
         }
     }
 
@@ -41,7 +41,7 @@ namespace DormeTix.Unity.EmbeddedSystem.Bluetooth.Shenzhen
     {
         internal GetNameRequest()
         {
-            bytes = GetCommandBytes($"{"AT+NAME"}");
+            bytes = GetCommandBytes("AT+NAME");
         }
     }
 
@@ -51,7 +51,7 @@ namespace DormeTix.Unity.EmbeddedSystem.Bluetooth.Shenzhen
         {
             if (!string.IsNullOrEmpty(name))
             {
-                bytes = GetCommandBytes($"{"AT+NAME"}{name}");
+                bytes = GetCommandBytes($"AT+NAME{name}");
             }
         }
     }
@@ -60,7 +60,7 @@ namespace DormeTix.Unity.EmbeddedSystem.Bluetooth.Shenzhen
     {
         internal GetAddressRequest()
         {
-            bytes = GetCommandBytes($"{"AT+LADDR"}");
+            bytes = GetCommandBytes("AT+LADDR");
         }
     }
 
@@ -68,7 +68,7 @@ namespace DormeTix.Unity.EmbeddedSystem.Bluetooth.Shenzhen
     {
         internal GetBaudrateRequest()
         {
-            bytes = GetCommandBytes($"{"AT+BAUD"}");
+            bytes = GetCommandBytes("AT+BAUD");
         }
     }
 
@@ -80,19 +80,19 @@ namespace DormeTix.Unity.EmbeddedSystem.Bluetooth.Shenzhen
             switch (baudrate)
             {
                 case Baudrate._9600:
-                    command = $"{"AT+BAUD"}4";
+                    command = "AT+BAUD4";
                     break;
 
                 case Baudrate._19200:
-                    command = $"{"AT+BAUD"}5";
+                    command = "AT+BAUD5";
                     break;
 
                 case Baudrate._57600:
-                    command = $"{"AT+BAUD"}7";
+                    command = "AT+BAUD7";
                     break;
 
                 case Baudrate._115200:
-                    command = $"{"AT+BAUD"}8";
+                    command = "AT+BAUD8";
                     break;
 
                 default:
@@ -107,7 +107,7 @@ namespace DormeTix.Unity.EmbeddedSystem.Bluetooth.Shenzhen
     {
         internal GetModeRequest()
         {
-            bytes = GetCommandBytes($"{"AT+ROLE"}");
+            bytes = GetCommandBytes("AT+ROLE");
         }
     }
 
@@ -119,11 +119,11 @@ namespace DormeTix.Unity.EmbeddedSystem.Bluetooth.Shenzhen
             switch (mode)
             {
                 case ModuleMode.SLAVE:
-                    command = $"{"AT+ROLE"}0";
+                    command = "AT+ROLE0";
                     break;
 
                 case ModuleMode.MASTER:
-                    command = $"{"AT+ROLE"}1";
+                    command = "AT+ROLE1";
                     break;
 
                 default:
@@ -138,7 +138,7 @@ namespace DormeTix.Unity.EmbeddedSystem.Bluetooth.Shenzhen
     {
         internal GetAutoConnectModeRequest()
         {
-            bytes = GetCommandBytes($"{"AT+AUTOCONN"}");
+            bytes = GetCommandBytes("AT+AUTOCONN");
         }
     }
 
@@ -146,7 +146,7 @@ namespace DormeTix.Unity.EmbeddedSystem.Bluetooth.Shenzhen
     {
         internal SetAutoConnectModeRequest(bool isEnable)
         {
-            string command = isEnable ? $"{"AT+AUTOCONN"}1" : $"{"AT+AUTOCONN"}0";
+            string command = isEnable ? "AT+AUTOCONN1" : "AT+AUTOCONN0";
             bytes = GetCommandBytes(command);
         }
     }
@@ -155,7 +155,7 @@ namespace DormeTix.Unity.EmbeddedSystem.Bluetooth.Shenzhen
     {
         internal GetAutoSearchModeRequest()
         {
-            bytes = GetCommandBytes($"{"AT+AUTOINQ"}");
+            bytes = GetCommandBytes("AT+AUTOINQ");
         }
     }
 
@@ -163,7 +163,7 @@ namespace DormeTix.Unity.EmbeddedSystem.Bluetooth.Shenzhen
     {
         internal SetAutoSearchModeRequest(bool isEnable)
         {
-            string command = isEnable ? $"{"AT+AUTOINQ"}1" : $"{"AT+AUTOINQ"}0";
+            string command = isEnable ? "AT+AUTOINQ1" : "AT+AUTOINQ0";
             bytes = GetCommandBytes(command);
         }
     }
@@ -172,7 +172,7 @@ namespace DormeTix.Unity.EmbeddedSystem.Bluetooth.Shenzhen
     {
         internal ClearPairAddressRequest()
         {
-            bytes = GetCommandBytes($"{"AT+CLEAR"}");
+            bytes = GetCommandBytes("AT+CLEAR");
         }
     }
 
@@ -184,7 +184,7 @@ namespace DormeTix.Unity.EmbeddedSystem.Bluetooth.Shenzhen
             {
                 return;
             }
-            bytes = GetCommandBytes($"{"AT+CONA"}{"0x"}{address.Replace(":", "")}");
+            bytes = GetCommandBytes($"AT+CONA0x{address.Replace(":", "")}");
         }
     }
 }

@@ -8,12 +8,12 @@ namespace DormeTix.Unity.EmbeddedSystem.Bluetooth.Shenzhen
     {
         internal static string RemoveFirstATCommand(string command)
         {
-            if (string.IsNullOrEmpty(command) || !command.StartsWith($"{"AT"}"))
+            if (string.IsNullOrEmpty(command) || !command.StartsWith("AT"))
             {
                 return command;
             }
 
-            return command.Substring($"{"AT"}".Length);
+            return command.Substring("AT".Length);
         }
 
         internal static string RemoveUpToPhrase(string message, string target)
@@ -21,19 +21,19 @@ namespace DormeTix.Unity.EmbeddedSystem.Bluetooth.Shenzhen
             message = RemoveCarriageReturnAndLineFeed(message);
             while (!string.IsNullOrEmpty(message) && !message.StartsWith(target))
             {
-                if (message.StartsWith($"{"+Disconnected"}"))
+                if (message.StartsWith("+Disconnected"))
                 {
-                    message = message.Substring($"{"+Disconnected"}".Length);
+                    message = message.Substring("+Disconnected".Length);
                 }
-                else if (message.StartsWith($"{"+Connecting"}"))
+                else if (message.StartsWith("+Connecting"))
                 {
-                    message = message.Substring($"{"+Connecting"}".Length);
+                    message = message.Substring("+Connecting".Length);
                 }
-                else if (message.StartsWith($"{"+Connected"}"))
+                else if (message.StartsWith("+Connected"))
                 {
-                    message = message.Substring($"{"+Connected"}".Length);
+                    message = message.Substring("+Connected".Length);
                 }
-                else if (message.StartsWith($"{"0x"}"))
+                else if (message.StartsWith("0x"))
                 {
                     message = message.Length > 14 ? message.Substring(14) : string.Empty;
                 }
@@ -59,7 +59,7 @@ namespace DormeTix.Unity.EmbeddedSystem.Bluetooth.Shenzhen
                 }
 
                 string response = GetString(bytes);
-                string commonResponse = RemoveFirstATCommand($"{"AT+DEFAULT"}");
+                string commonResponse = RemoveFirstATCommand("AT+DEFAULT");
 
                 if (string.IsNullOrEmpty(response = RemoveUpToPhrase(response, commonResponse)))
                 {
@@ -69,7 +69,7 @@ namespace DormeTix.Unity.EmbeddedSystem.Bluetooth.Shenzhen
                 {
                     response = RemoveCarriageReturnAndLineFeed(response);
                     response = response.Substring(commonResponse.Length);
-                    if (!response.StartsWith($"{"OK"}"))
+                    if (!response.StartsWith("OK"))
                     {
                         return false;
                     }
@@ -92,7 +92,7 @@ namespace DormeTix.Unity.EmbeddedSystem.Bluetooth.Shenzhen
                 }
 
                 string response = GetString(bytes);
-                string commonResponse = RemoveFirstATCommand($"{"AT+RESET"}");
+                string commonResponse = RemoveFirstATCommand("AT+RESET");
 
                 if (string.IsNullOrEmpty(response = RemoveUpToPhrase(response, commonResponse)))
                 {
@@ -102,7 +102,7 @@ namespace DormeTix.Unity.EmbeddedSystem.Bluetooth.Shenzhen
                 {
                     response = RemoveCarriageReturnAndLineFeed(response);
                     response = response.Substring(commonResponse.Length);
-                    if (!response.StartsWith($"{"OK"}"))
+                    if (!response.StartsWith("OK"))
                     {
                         return false;
                     }
@@ -126,14 +126,14 @@ namespace DormeTix.Unity.EmbeddedSystem.Bluetooth.Shenzhen
 
                 string response = GetString(bytes);
                 response = RemoveCarriageReturnAndLineFeed(response);
-                if (response.Length < 2 || string.IsNullOrEmpty(response = RemoveUpToPhrase(response, $"{"OK"}")))
+                if (response.Length < 2 || string.IsNullOrEmpty(response = RemoveUpToPhrase(response, "OK")))
                 {
                     return false;
                 }
                 else
                 {
-                    response = response.Substring(0, $"{"OK"}".Length);
-                    if (response != $"{"OK"}")
+                    response = response.Substring(0, "OK".Length);
+                    if (response != "OK")
                     {
                         return false;
                     }
@@ -156,7 +156,7 @@ namespace DormeTix.Unity.EmbeddedSystem.Bluetooth.Shenzhen
                 }
 
                 string response = GetString(bytes);
-                string commonResponse = RemoveFirstATCommand($"{"AT+NAME"}");
+                string commonResponse = RemoveFirstATCommand("AT+NAME");
 
                 if (string.IsNullOrEmpty(response = RemoveUpToPhrase(response, commonResponse)))
                 {
@@ -166,7 +166,7 @@ namespace DormeTix.Unity.EmbeddedSystem.Bluetooth.Shenzhen
                 {
                     response = RemoveCarriageReturnAndLineFeed(response);
                     response = response.Substring(commonResponse.Length);
-                    if (!response.StartsWith($"{"="}"))
+                    if (!response.StartsWith("="))
                     {
                         return string.Empty;
                     }
@@ -189,7 +189,7 @@ namespace DormeTix.Unity.EmbeddedSystem.Bluetooth.Shenzhen
                 }
 
                 string response = GetString(bytes);
-                string commonResponse = RemoveFirstATCommand($"{"AT+NAME"}={name}");
+                string commonResponse = RemoveFirstATCommand($"AT+NAME={name}");
 
                 if (string.IsNullOrEmpty(response = RemoveUpToPhrase(response, commonResponse)))
                 {
@@ -199,7 +199,7 @@ namespace DormeTix.Unity.EmbeddedSystem.Bluetooth.Shenzhen
                 {
                     response = RemoveCarriageReturnAndLineFeed(response);
                     response = response.Substring(commonResponse.Length);
-                    if (!response.StartsWith($"{"OK"}"))
+                    if (!response.StartsWith("OK"))
                     {
                         return false;
                     }
@@ -222,7 +222,7 @@ namespace DormeTix.Unity.EmbeddedSystem.Bluetooth.Shenzhen
                 }
 
                 string response = GetString(bytes);
-                string commonResponse = RemoveFirstATCommand($"{"AT+LADDR"}");
+                string commonResponse = RemoveFirstATCommand("AT+LADDR");
 
                 if (string.IsNullOrEmpty(response = RemoveUpToPhrase(response, commonResponse)))
                 {
@@ -255,7 +255,7 @@ namespace DormeTix.Unity.EmbeddedSystem.Bluetooth.Shenzhen
                 }
 
                 string response = GetString(bytes);
-                string commonResponse = RemoveFirstATCommand($"{"AT+BAUD"}");
+                string commonResponse = RemoveFirstATCommand("AT+BAUD");
 
                 if (string.IsNullOrEmpty(response = RemoveUpToPhrase(response, commonResponse)))
                 {
@@ -305,7 +305,7 @@ namespace DormeTix.Unity.EmbeddedSystem.Bluetooth.Shenzhen
                 }
 
                 string response = GetString(bytes);
-                string commonResponse = RemoveFirstATCommand($"{"AT+BAUD"}{"="}");
+                string commonResponse = RemoveFirstATCommand("AT+BAUD=");
 
                 if (string.IsNullOrEmpty(response = RemoveUpToPhrase(response, commonResponse)))
                 {
@@ -317,19 +317,19 @@ namespace DormeTix.Unity.EmbeddedSystem.Bluetooth.Shenzhen
                     switch (baudrate)
                     {
                         case Baudrate._9600:
-                            baudrateString = $"{4}";
+                            baudrateString = "4";
                             break;
 
                         case Baudrate._19200:
-                            baudrateString = $"{5}";
+                            baudrateString = "5";
                             break;
 
                         case Baudrate._57600:
-                            baudrateString = $"{7}";
+                            baudrateString = "7";
                             break;
 
                         case Baudrate._115200:
-                            baudrateString = $"{8}";
+                            baudrateString = "8";
                             break;
 
                         default:
@@ -344,7 +344,7 @@ namespace DormeTix.Unity.EmbeddedSystem.Bluetooth.Shenzhen
 
                     response = RemoveCarriageReturnAndLineFeed(response);
                     response = response.Substring(1);
-                    if (!response.StartsWith($"{"OK"}"))
+                    if (!response.StartsWith("OK"))
                     {
                         return false;
                     }
@@ -367,7 +367,7 @@ namespace DormeTix.Unity.EmbeddedSystem.Bluetooth.Shenzhen
                 }
 
                 string response = GetString(bytes);
-                string commonResponse = RemoveFirstATCommand($"{"AT+ROLE"}{"="}");
+                string commonResponse = RemoveFirstATCommand("AT+ROLE=");
 
                 if (string.IsNullOrEmpty(response = RemoveUpToPhrase(response, commonResponse)))
                 {
@@ -410,7 +410,7 @@ namespace DormeTix.Unity.EmbeddedSystem.Bluetooth.Shenzhen
                 }
 
                 string response = GetString(bytes);
-                string commonResponse = RemoveFirstATCommand($"{"AT+ROLE"}{"="}{(int)mode}");
+                string commonResponse = RemoveFirstATCommand($"AT+ROLE={(int)mode}");
 
                 if (string.IsNullOrEmpty(response = RemoveUpToPhrase(response, commonResponse)))
                 {
@@ -420,7 +420,7 @@ namespace DormeTix.Unity.EmbeddedSystem.Bluetooth.Shenzhen
                 {
                     response = RemoveCarriageReturnAndLineFeed(response);
                     response = response.Substring(commonResponse.Length);
-                    if (!response.StartsWith($"{"OK"}"))
+                    if (!response.StartsWith("OK"))
                     {
                         return false;
                     }
@@ -443,7 +443,7 @@ namespace DormeTix.Unity.EmbeddedSystem.Bluetooth.Shenzhen
                 }
 
                 string response = GetString(bytes);
-                string commonResponse = RemoveFirstATCommand($"{"AT+AUTOCONN"}{"="}");
+                string commonResponse = RemoveFirstATCommand("AT+AUTOCONN=");
 
                 if (string.IsNullOrEmpty(response = RemoveUpToPhrase(response, commonResponse)))
                 {
@@ -454,7 +454,7 @@ namespace DormeTix.Unity.EmbeddedSystem.Bluetooth.Shenzhen
                     response = RemoveCarriageReturnAndLineFeed(response);
                     response = response.Substring(commonResponse.Length);
 
-                    return response.StartsWith($"{1}");
+                    return response.StartsWith("1");
                 }
             }
         }
@@ -473,7 +473,7 @@ namespace DormeTix.Unity.EmbeddedSystem.Bluetooth.Shenzhen
                 }
 
                 string response = GetString(bytes);
-                string commonResponse = RemoveFirstATCommand($"{"AT+AUTOCONN"}{"="}{(isEnabled ? 1 : 0)}");
+                string commonResponse = RemoveFirstATCommand($"AT+AUTOCONN={(isEnabled ? 1 : 0)}");
 
                 if (string.IsNullOrEmpty(response = RemoveUpToPhrase(response, commonResponse)))
                 {
@@ -483,7 +483,7 @@ namespace DormeTix.Unity.EmbeddedSystem.Bluetooth.Shenzhen
                 {
                     response = RemoveCarriageReturnAndLineFeed(response);
                     response = response.Substring(commonResponse.Length);
-                    if (!response.StartsWith($"{"OK"}"))
+                    if (!response.StartsWith("OK"))
                     {
                         return false;
                     }
@@ -506,7 +506,7 @@ namespace DormeTix.Unity.EmbeddedSystem.Bluetooth.Shenzhen
                 }
 
                 string response = GetString(bytes);
-                string commonResponse = RemoveFirstATCommand($"{"AT+AUTOINQ"}{"="}");
+                string commonResponse = RemoveFirstATCommand("AT+AUTOINQ=");
 
                 if (string.IsNullOrEmpty(response = RemoveUpToPhrase(response, commonResponse)))
                 {
@@ -517,7 +517,7 @@ namespace DormeTix.Unity.EmbeddedSystem.Bluetooth.Shenzhen
                     response = RemoveCarriageReturnAndLineFeed(response);
                     response = response.Substring(commonResponse.Length);
 
-                    return response.StartsWith($"{1}");
+                    return response.StartsWith("1");
                 }
             }
         }
