@@ -2,12 +2,12 @@ namespace DormeTix.CSharp.System
 {
 	public static class Compare
 	{
-		public static bool SetStruct<T>(ref this T cV, T nV) where T : struct
+		public static bool SetStruct<T>(ref this T currentValue, T newValue) where T : struct
 		{
-			if(global::System.Collections.Generic.EqualityComparer<T>.Default.Equals(cV, nV))
+			if(global::System.Collections.Generic.EqualityComparer<T>.Default.Equals(currentValue, newValue))
 				return false;
 
-			cV = nV;
+			currentValue = newValue;
 			return true;
 		}
 	}

@@ -15,7 +15,7 @@ namespace DanielLochner.Assets.SimpleScrollSnap
             {
                 // Adds to the current velocity. The integer Range gives 2500 to 4999, always
                 // upward.
-                slot.Velocity += (float)Random.Range(2500, 5000) * Vector2.up;
+                slot.Velocity += Random.Range(2500, 5000) * Vector2.up;
             }
         }
         #endregion

@@ -171,7 +171,7 @@ namespace DormeTix.Unity.Engine
                     {
                         // Each path owns an equal slice. With 4 paths, index 2 at request progress
                         // 0.5 reports 0.5/4 + 0.5 = 0.625.
-                        float progress = Math.Max(0, Math.Min(1, (result.progress / (float)pathCount) + stepProgress));
+                        float progress = Math.Max(0, Math.Min(1, (result.progress / pathCount) + stepProgress));
                         onLoadProgress?.Invoke(progress);
                         // A negative wait resumes on the next frame, so progress is polled once
                         // per frame.

@@ -572,21 +572,20 @@ namespace Galbetro.Tool.Bluetooth
             {
                 status = Status.FactoryReset;
 
-                bool flag = true;
+                bool isSucceeded = true;
     
                 bool resetted = true;
-                flag &= resetted = await Task.Run(() => FactoryReset(controller, false));
+                isSucceeded &= resetted = await Task.Run(() => FactoryReset(controller, false));
                 if(resetted)
                 {
                     await Task.Delay(1000);
 
-                    Controller c = await Task.Run(() => GetTargetController(portName));
-                    controller = c;
+                    controller = await Task.Run(() => GetTargetController(portName));
 
-                    flag &= controller != null;
+                    isSucceeded &= controller != null;
                 }
 
-                if(flag)
+                if(isSucceeded)
                 {
                     await Task.Delay(1000);
                     status = Status.FactoryResetCompleted;

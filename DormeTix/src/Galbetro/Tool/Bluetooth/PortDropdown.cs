@@ -62,10 +62,10 @@ namespace Galbetro.Tool.Bluetooth
             onPointerClick?.Invoke();
 
             // 잠시 뒤 보여지게
-            StartCoroutine(ShowOneFrameLater());
+            StartCoroutine(ShowAfterDelay());
 
             // Waits 0.1 seconds of scaled time before the base opens the list.
-            IEnumerator ShowOneFrameLater()
+            IEnumerator ShowAfterDelay()
             {
                 // 0.1초 텀을 줘서 드롭다운이 열리도록 함
                 yield return new WaitForSeconds(.1f);

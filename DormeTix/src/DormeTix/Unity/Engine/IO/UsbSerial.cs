@@ -177,10 +177,10 @@ namespace DormeTix.Unity.Engine.IO
                 if (!name.Contains("COM"))
                     return null;
 
-                int num = 0;
+                int portNumber = 0;
                 try
                 {
-                    if (!int.TryParse(name.Replace("COM", ""), out num))
+                    if (!int.TryParse(name.Replace("COM", ""), out portNumber))
                         return null;
                 }
                 catch (Exception e)
@@ -189,7 +189,7 @@ namespace DormeTix.Unity.Engine.IO
                     return null;
                 }
 
-                if (num < 3)
+                if (portNumber < 3)
                     return null;
 
                 port = new SerialPort(name, baudRate, Parity.None, 8, StopBits.One)
