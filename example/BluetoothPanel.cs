@@ -8,7 +8,7 @@ using UnityEngine;
 namespace Example
 {
     /// <summary>
-    /// L2: the Android Bluetooth bridge with two stand-in peripherals that echo. Scan lists them, Connect joins the
+    /// The Android Bluetooth bridge with two stand-in peripherals that echo. Scan lists them, Connect joins the
     /// first found, Write sends the message field's text and shows the echo, Read shows the name the device holds,
     /// Disconnect leaves it.
     /// </summary>

@@ -38,7 +38,7 @@ namespace Example
             GameObject canvas = new GameObject("Canvas");
             canvas.SetActive(false);
 
-            // L1: scan, connect by COM name, write AT, receive, disconnect.
+            // UsbSerial: scan, connect by COM name, write AT, receive, disconnect.
             GameObject serial = Scene.Object("UsbSerial", canvas, typeof(UsbSerial));
             string com = usb.ComName;
             TMP_Text scan = Job("Usb.Scan", serial, () => UsbSerial.StartScan() ? null : "no UsbSerial");
@@ -50,7 +50,7 @@ namespace Example
             UsbSerial.onRead.AddListener((port, bytes) => reply.text = (reply.text.StartsWith("read ") ? reply.text : "read ") + Encoding.ASCII.GetString(bytes).Trim());
             Job("Usb.Disconnect", serial, () => UsbSerial.Disconnect(com) ? "disconnected" : "not connected");
 
-            // L3: essential preload; the demo loads and unloads the typed group (progress shown); Import.
+            // PrefabLoader: essential preload; the demo loads and unloads the typed group (progress shown); Import.
             GameObject prefabs = Scene.Object("Prefabs", canvas);
             Loader(prefabs, GROUP, new[] { PANEL, ITEM }, ESSENTIAL);
             Scene.Add<PrefabLoaderDemo>("PrefabLoaderDemo", prefabs)
@@ -62,21 +62,21 @@ namespace Example
             PrefabLoader.onUnloadProgress.AddListener(p => Progress(unloading, "unload:", p));
             Job("Prefab.Import", prefabs, () => PrefabLoader.ImportAndGetComponent<TMP_Text>(PANEL, prefabs.transform)?.name);
 
-            // L4
+            // DialogDemo and PopupDemo
             Dialog<DialogDemo>(canvas, "Dialog", "_button1", "_button2", "_base");
             Dialog<PopupDemo>(canvas, "Popup", "_showButton", "_dismissButton", "_dialog");
 
-            // L5: the first guide for this platform applies.
+            // Display: the first guide for this platform applies.
             GameObject display = Scene.Object("Display", canvas);
             display.AddComponent<Display>().Set("m_Guide", Guides(
                 (RuntimePlatform.WindowsPlayer, 1920, 1080, true), (RuntimePlatform.LinuxPlayer, 1280, 720, false), (RuntimePlatform.LinuxPlayer, 800, 600, true)));
             Job("Display.Resize", display, () => { Display.Resize(new Vector2Int(1024, 768)); return "resized"; });
             Job("Display.FullScreen", display, () => { Display.FullScreen(!Screen.fullScreen); return "full screen " + Screen.fullScreen; });
 
-            // L6
+            // JLog
             Job("JLog", canvas, () => Logged(() => JLog.Debug(canvas, false, "hello ", null, "library")).TrimEnd());
 
-            // L7
+            // AlphaAnimation, ColorAnimation, ButtonEffect, DropdownItem
             GameObject fade = Scene.Object("Fade", canvas, typeof(CanvasGroup));
             AlphaAnimation alpha = fade.AddComponent<AlphaAnimation>();
             Job("Fade.Play", fade, () => { alpha.Play(alpha.currentAlpha < 1 ? 1 : 0.2f, 0.2f); return "to " + alpha.targetAlpha; });
@@ -88,13 +88,13 @@ namespace Example
             TMP_Text itemResult = Scene.Text("Item.Result", canvas);
             item.onClick.AddListener(clicked => itemResult.text = "clicked " + clicked.name);
 
-            // L8, L9
+            // SlideToggle, RoundImage
             Scene.Slide("Slide", canvas);
             RoundImage round = Scene.Add<RoundImage>("Round", canvas).Set("_outlineEnable", true).Set("_outlineThickness", 2f);
             round.rectTransform.sizeDelta = new Vector2(200, 100);
             Job("Round.Shadow", canvas, () => "shadow " + (round.shadowEnable = !round.shadowEnable));
 
-            // L10
+            // SetMatchParent
             GameObject frame = Scene.Object("Frame", canvas);
             ((RectTransform)frame.transform).sizeDelta = new Vector2(300, 200);
             RectTransform fill = (RectTransform)Scene.Object("Frame.Fill", frame).transform;
@@ -102,7 +102,7 @@ namespace Example
             fill.localScale = Vector3.one * 0.5f;
             Job("Frame.Match", frame, () => { fill.SetMatchParent(); return $"fill {fill.rect.size} at {fill.anchoredPosition} scale {fill.localScale}"; });
 
-            // L11
+            // Simple Scroll-Snap examples
             GameObject slots = Scene.Object("Slots", canvas);
             SimpleScrollSnap[] snaps = { Scene.Add<SimpleScrollSnap>("Slot1", slots), Scene.Add<SimpleScrollSnap>("Slot2", slots) };
             SlotMachine machine = slots.AddComponent<SlotMachine>().Set("slots", snaps);

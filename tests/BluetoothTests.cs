@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Tests
 {
-    // L2: the Bluetooth bridge and its Android plugin (stand-in) with the panel's two echoing peripherals.
+    // The Bluetooth bridge and its Android plugin (stand-in) with the panel's two echoing peripherals.
     public class BluetoothTests : SceneTest
     {
         private const string ONE = "02:BE:00:00:00:01", TWO = "02:BE:00:00:00:02";

@@ -53,7 +53,7 @@ namespace Tests
         }
     }
 
-    // Jobs L1 and L3-L11 through the library scene, as typed input drives it (under stubs/usb-ports).
+    // The library's parts but Bluetooth, through the library scene, as typed input drives it (under stubs/usb-ports).
     public class LibraryJobTests : LibraryTest
     {
         public LibraryJobTests()

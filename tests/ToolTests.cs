@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>The tool's jobs T1-T8, typed into the scene as the start builds it, on stand-in modules.</summary>
+    /// <summary>The tool's jobs, typed into the scene as the start builds it, on stand-in modules.</summary>
     public class ToolTests : SceneTest
     {
         private static void Do(params string[] lines)
