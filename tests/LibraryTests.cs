@@ -63,7 +63,7 @@ namespace Tests
         }
 
         [Fact]
-        public void L1_UsbSerial_ScansConnectsByComNameWritesReceivesAndDisconnects()
+        public void UsbSerial_ScansConnectsByComNameWritesReceivesAndDisconnects()
         {
             string device = ToolScene.ports[0].DevicePath, com = ToolScene.ports[0].ComName;
             Click("Usb.Scan");
@@ -89,7 +89,7 @@ namespace Tests
         }
 
         [Fact]
-        public void L3_PrefabLoader_PreloadsThenTheDemoLoadsAndUnloadsTheTypedGroupAndImports()
+        public void PrefabLoader_PreloadsThenTheDemoLoadsAndUnloadsTheTypedGroupAndImports()
         {
             Assert.Equal("Logo", PrefabLoader.Load(LibraryScene.ESSENTIAL).name);
             Player.Type(Find("Prefab.Group"), LibraryScene.GROUP);
@@ -110,7 +110,7 @@ namespace Tests
         }
 
         [Fact]
-        public void L4_DialogDemoAndPopupDemo_ShowAndDismissTheirDialogs()
+        public void DialogDemoAndPopupDemo_ShowAndDismissTheirDialogs()
         {
             foreach (string dialog in new[] { "Dialog", "Popup" })
             {
@@ -122,7 +122,7 @@ namespace Tests
         }
 
         [Fact]
-        public void L5_Display_AppliesTheFirstGuideForThePlatformThenGoesFullScreenAndResizes()
+        public void Display_AppliesTheFirstGuideForThePlatformThenGoesFullScreenAndResizes()
         {
             Assert.Equal((1280, 720, false), (Screen.width, Screen.height, Screen.fullScreen));
             Click("Display.FullScreen");
@@ -134,14 +134,14 @@ namespace Tests
         }
 
         [Fact]
-        public void L6_JLog_LogsTheTaggedMessages()
+        public void JLog_LogsTheTaggedMessages()
         {
             Click("JLog");
             Assert.Equal("JLog: GameObject: hello library", Text("JLog.Result"));
         }
 
         [Fact]
-        public void L7_AlphaAnimation_RunsToItsTargetAndStops()
+        public void AlphaAnimation_RunsToItsTargetAndStops()
         {
             AlphaAnimation fade = Get<AlphaAnimation>("Fade");
             Assert.True(Player.Click(Find("Fade.Play")) && fade.isPlaying);
@@ -150,7 +150,7 @@ namespace Tests
         }
 
         [Fact]
-        public void L7_EventColoursButtonEffectAndDropdownItem_FollowThePointer()
+        public void EventColoursButtonEffectAndDropdownItem_FollowThePointer()
         {
             Image swatch = Get<Image>("Swatch"), effect = Get<Image>("Effect"), item = Get<Image>("Item");
             Click("Swatch");
@@ -165,7 +165,7 @@ namespace Tests
         }
 
         [Fact]
-        public void L8_SlideToggle_SlidesOnWhenClicked()
+        public void SlideToggle_SlidesOnWhenClicked()
         {
             SlideToggle slide = Get<SlideToggle>("Slide");
             bool raised = false;
@@ -178,7 +178,7 @@ namespace Tests
         }
 
         [Fact]
-        public void L9_RoundImage_SetsItsShippedShadersValuesAndBuildsItsMesh()
+        public void RoundImage_SetsItsShippedShadersValuesAndBuildsItsMesh()
         {
             CanvasRenderer renderer = Get<CanvasRenderer>("Round");
             Material m = renderer.GetMaterial();
@@ -197,7 +197,7 @@ namespace Tests
         }
 
         [Fact]
-        public void L10_SetMatchParent_FillsTheParent()
+        public void SetMatchParent_FillsTheParent()
         {
             Click("Frame.Match");
             RectTransform fill = (RectTransform)Find("Frame.Fill").transform;
@@ -206,7 +206,7 @@ namespace Tests
         }
 
         [Fact]
-        public void L11_ScrollSnapExamples_SpinExpandMarkAndRotate()
+        public void ScrollSnapExamples_SpinExpandMarkAndRotate()
         {
             // Each spin adds 2500 to 4999 upward to each slot.
             SimpleScrollSnap[] slots = { Get<SimpleScrollSnap>("Slot1"), Get<SimpleScrollSnap>("Slot2") };
